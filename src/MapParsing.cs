@@ -1,0 +1,149 @@
+using UnityEngine;
+
+/// <summary>
+/// Link 클래스 (CSV 파일에서 읽어온 퍼즐 데이터) - Map 씬에서만 사용
+/// </summary>
+public class Link
+{
+    public int answer_limit;
+    public int carve_limit;
+    public int discover_limit;
+    public int rotation;
+    public int perfect_clear_limit;
+    public int player_row;
+    public int player_col;
+    public int move_row;
+    public int move_col;
+    public int numberOfTile;
+
+
+    /// <summary>
+    /// 좌표 및 정답 배열 (9x9)
+    /// </summary>
+    public int[,] coordinate_real = new int[9, 9];
+    public int[,] answer_real = new int[9, 9];
+
+    //mini map, mini answer
+    public int[,] mini_map = new int[4, 4];
+    public int[,] mini_answer = new int[4, 4];
+}
+
+/// <summary>
+/// CSV 파일을 읽어 스테이지별 Link 데이터를 생성
+/// </summary>
+public class MapParsing : MonoBehaviour
+{
+    public Link Parse(string _CSVFileName, int index)//Map 씬
+    {
+        TextAsset csvAsset = Resources.Load<TextAsset>(_CSVFileName);
+        if (csvAsset == null)
+        {
+            Debug.LogError("CSV 파일을 찾을 수 없습니다: " + _CSVFileName + ". 'Resources' 폴더에 있는지 확인하세요.");
+            return new Link();
+        }
+
+        string[] lines = csvAsset.text.Split('\n');
+
+        Link test = new Link();
+        string[] temp = lines[index].Split(' ');
+        if (int.Parse(temp[0]) == index)
+        {
+
+            test.answer_limit = int.Parse(temp[2]);
+            test.carve_limit = int.Parse(temp[3]);
+            test.discover_limit = int.Parse(temp[4]);
+            test.perfect_clear_limit = int.Parse(temp[5]);
+            test.rotation = int.Parse(temp[6]);
+
+            string[] temp_sp = temp[7].Split(',');
+            int[] sp = rotate_value(temp_sp, test.rotation);
+            test.player_row = sp[0];
+            test.player_col = sp[1];
+
+            string[] temp_wd = temp[8].Split(',');
+            test.move_row = int.Parse(temp_wd[0]);
+            test.move_col = int.Parse(temp_wd[1]);
+
+            string[] tempCoord = temp[9].Split(',');
+            string[] tempAnswerCoord = temp[10].Split(',');
+            int index2 = 0;
+            for (int i = 0; i < 9; i++)
+            {
+                for (int j = 0; j < 9; j++)
+                {
+                    test.coordinate_real[i, j] = int.Parse(tempCoord[index2]);
+                    test.answer_real[i, j] = int.Parse(tempAnswerCoord[index2]);
+                    index2++;
+                }
+            }
+
+
+            // 미니맵 좌표, 미니맵 정답 좌표
+            index2 = 0;
+            string[] tempCoord2 = temp[11].Split(',');
+            string[] tempAnswerCoord2 = temp[12].Split(',');
+            test.numberOfTile = CalculateNumberOfTile(test.coordinate_real);
+
+            // mini map 구현
+            for (int i = 0; i < 4; i++)
+            {
+                for (int j = 0; j < 4; j++)
+                {
+                    test.mini_map[i, j] = int.Parse(tempCoord2[index2]);
+                    test.mini_answer[i, j] = int.Parse(tempAnswerCoord2[index2]);
+                    index2++;
+                }
+            }
+        }
+
+        return test;
+    }
+
+    private int[] rotate_value(string[] value, int rotation) // 시작 지점 rotate를 위한 함수
+    {
+        int[] result = new int[2];
+        result[0] = int.Parse(value[0]);
+        result[1] = int.Parse(value[1]);
+
+        int[] result2 = new int[2];
+        switch (rotation)
+        {
+            case 0:
+                return result;
+            case 1:
+                result2[0] = result[1];
+                result2[1] = 8 - result[0];
+                break;
+            case 2:
+                result2[0] = 8 - result[0];
+                result2[1] = 8 - result[1];
+                break;
+            case 3:
+                result2[0] = 8 - result[1];
+                result2[1] = result[0];
+                break;
+        }
+        return result2;
+    }
+
+    // CalculateNumberOfTile: coordinate_real 배열에서 0이 아닌 타일의 개수를 계산
+    private int CalculateNumberOfTile(int[,] tile)
+    {
+        int count = 0;
+        int rows = tile.GetLength(0);
+        int cols = tile.GetLength(1);
+
+        for (int i = 0; i < rows; i++)
+        {
+            for (int j = 0; j < cols; j++)
+            {
+                if (tile[i, j] != 0)
+                {
+                    count++;
+                }
+            }
+        }
+
+        return count;
+    }
+}
