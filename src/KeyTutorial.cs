@@ -292,9 +292,7 @@ public class KeyTutorial : MonoBehaviour
                         helStardust.SetActive(false);
                         enoCel.SetActive(true);
                         enoLight.SetActive(true);
-                        // This turns on helStardust, not enoStardust, after helStardust was turned
-                        // off a few lines above.
-                        helStardust.SetActive(true);
+                        enoStardust.SetActive(true);
                         stardustCount.text = "1";
                         lightCount.text = "2";
                         cover.SetActive(true);

@@ -582,7 +582,7 @@ public class LobbyManager : MonoBehaviour
                     Debug.Log($"🚪 서버 로비 참가 실패로 Steam 로비에서 나감: {lobbyId}");
                 }
             },
-            allowOverCapacity: true
+            skipSteamJoin: true
         );
     }
     

@@ -155,11 +155,11 @@ public class MapController : MonoBehaviour
 
         switch (result)
         {
-            case CarveToggleResult.Blocked:
+            case CarveToggleResult.Failed:
                 settingManager?.PlayWarning1();
                 break;
-            case CarveToggleResult.Carved:
-            case CarveToggleResult.Uncarved:
+            case CarveToggleResult.Added:
+            case CarveToggleResult.Removed:
                 mapView.RefreshTileAt(mapData, mapModel, pilot, playerCoord.x, playerCoord.y);
                 settingManager?.PlayMark();
                 break;

@@ -100,4 +100,5 @@ public class PlayerData
     public bool isHeart;
     public bool isKeyAni;
     public int typeOfResolution;
+    public int languageNum;
 }

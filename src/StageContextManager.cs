@@ -4,7 +4,8 @@ public class StageContextManager : MonoBehaviour
 {
     public static StageContextManager Instance { get; private set; }
 
-    [SerializeField] private CSVParsing _csvParsing;
+    // A plain class is not serialized by Unity, so the parser is created here.
+    private CSVParsing _csvParsing = new CSVParsing();
     public MapData Pilot1MapData { get; private set; }
     public MapData Pilot2MapData { get; private set; }
 
