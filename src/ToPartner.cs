@@ -128,6 +128,15 @@ public class ToPartner : MonoBehaviour
         isChecking = false;
     }
 
+    /// <summary>
+    /// The answer button: submits this pilot's answer; in solo play both pilots' answers go at once.
+    /// </summary>
+    public void SubmitAnswer()
+    {
+        submit = true;
+        if (Player.Instance != null && Player.Instance.isSolo) toSubmit = true;
+    }
+
     public void UpdateToCoordinateFromOtherPilot()
     {
         // Copies only while Player.Instance.isSolo is true; otherwise toShowCoordinate keeps

@@ -234,7 +234,7 @@ namespace UnityEngine
                 if (go.destroyed || (!includeInactive && !go.activeInHierarchy)) continue;
                 if (t == typeof(GameObject)) { yield return go; continue; }
                 foreach (var c in go.components)
-                    if (t.IsInstanceOfType(c) && !c.destroyed && (includeInactive || !(c is Behaviour b) || b.enabled || true)) yield return c;
+                    if (t.IsInstanceOfType(c) && !c.destroyed) yield return c;
             }
         }
 
@@ -252,7 +252,7 @@ namespace UnityEngine
                 copy = CloneTree(srcGo, null, map);
                 copy.name = srcGo.name + "(Clone)";
                 foreach (var pair in map.ToArray())
-                    if (pair.Key is Component sc) CopyFields(sc, (Component)pair.Value, map);
+                    if (pair.Key is Component sc && !(sc is Transform)) CopyFields(sc, (Component)pair.Value, map);
                 if (parent != null) copy.transform.SetParent(parent, false);
                 if (pos.HasValue) copy.transform.position = pos.Value;
                 if (rot.HasValue) copy.transform.rotation = rot.Value;
@@ -299,7 +299,7 @@ namespace UnityEngine
                 {
                     bool serialized = f.IsPublic || f.IsDefined(typeof(SerializeField), true);
                     if (!engineType && (!serialized || f.IsDefined(typeof(NonSerializedAttribute), true))) continue;
-                    if (f.IsInitOnly && !engineType) continue;
+                    if (f.IsInitOnly) continue;
                     f.SetValue(dst, Remap(f.GetValue(src), map));
                 }
             }

@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using Steamworks;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts the program afresh in its own save folder and drives it as the host does.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    private readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
+    protected GameTest()
+    {
+        Engine.Reset();
+        SteamClient.Reset();
+        Directory.CreateDirectory(dataPath);
+        Application.persistentDataPath = dataPath;
+        PlayerPrefs.Reload();
+        SceneBuilders.RegisterAll();
+    }
+
+    public void Dispose()
+    {
+        Engine.Reset();
+        Directory.Delete(dataPath, true);
+    }
+
+    /// <summary>Writes a save as the game would, then loads the scene.</summary>
+    protected void Start(string scene, Action<PlayerData> save = null)
+    {
+        var data = new PlayerData { maxStage = 1, currentStage = 1, pilot = 1, musicSound = 1f, sfxSound = 1f, isKeyAni = true, typeOfResolution = 2 };
+        save?.Invoke(data);
+        File.WriteAllText(Path.Combine(dataPath, "save.json"), JsonUtility.ToJson(data));
+        Engine.LoadNow(scene);
+        Engine.RunFrames(3);
+    }
+
+    protected static void Do(string command) => Program.Run(command);
+
+    /// <summary>Clicks a map tile and lets the teleport finish.</summary>
+    protected static void Tile(int row, int col)
+    {
+        Do($"tile {row} {col}");
+        Engine.RunSeconds(1.5f);
+    }
+
+    protected static int Played(string clip) => Engine.Output.Count(l => l.StartsWith("[speaker]") && l.Contains($" plays {clip} "));
+
+    protected static bool Logged(string text) => Engine.Output.Any(l => l.Contains(text));
+
+    protected static bool Unlocked(string id) => SteamUserStats.GetAchievement(id, out bool done) && done;
+
+    protected static T Find<T>(string name = null) where T : Component =>
+        UnityEngine.Object.FindObjectsByType<T>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(c => name == null || c.name == name);
+
+    protected static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+}
