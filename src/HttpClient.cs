@@ -157,10 +157,10 @@ public class HttpClient : MonoBehaviour
     public IEnumerator Delete(string endpoint, Action<string> onSuccess, Action<string> onError = null)
     {
         string url = baseUrl + endpoint;
-        // UnityWebRequest.Delete attaches no download handler, so downloadHandler may be null when
-        // the success branch reads its text.
+        // UnityWebRequest.Delete attaches no download handler, so one is added to read the reply.
         using (UnityWebRequest request = UnityWebRequest.Delete(url))
         {
+            request.downloadHandler = new DownloadHandlerBuffer();
             request.SetRequestHeader("Content-Type", "application/json");
             yield return request.SendWebRequest();
 

@@ -29,6 +29,7 @@ public class LobbyManager : MonoBehaviour
     private Callback<LobbyEnter_t> _lobbyEnterCallback;
     private Callback<LobbyDataUpdate_t> _lobbyDataUpdateCallback;
     private Callback<LobbyChatUpdate_t> _lobbyChatUpdateCallback;
+    private WebSocketClient _lobbySocket;
     
     // 로비 컨트롤러 UI 버튼들
     [SerializeField] private GameObject _inviteButton;
@@ -64,6 +65,11 @@ public class LobbyManager : MonoBehaviour
     
     void Start()
     {
+        _lobbyEnterCallback = Callback<LobbyEnter_t>.Create(OnLobbyEnter);
+        _lobbyDataUpdateCallback = Callback<LobbyDataUpdate_t>.Create(OnLobbyDataUpdate);
+        _lobbyChatUpdateCallback = Callback<LobbyChatUpdate_t>.Create(OnLobbyChatUpdate);
+        CheckCurrentLobby();
+        StartCoroutine(LoadAchievementList());
     }
     
     /// <summary>
@@ -204,6 +210,38 @@ public class LobbyManager : MonoBehaviour
     /// </summary>
     private void ConnectLobbyWebSocket(string lobbyId)
     {
+        DisconnectLobbyWebSocket();
+        string steamId = SteamManager.Initialized ? SteamUser.GetSteamID().ToString() : "unknown";
+        _lobbySocket = gameObject.AddComponent<WebSocketClient>();
+        _lobbySocket.OnMessageReceived += OnLobbySocketMessage;
+        StartCoroutine(_lobbySocket.Connect($"{EnvLoader.GetServerUrl().Replace("http", "ws")}/lobby/{lobbyId}/ws/{steamId}"));
+    }
+    
+    /// <summary>
+    /// 로비 WebSocket 메시지 처리: 상대방 데이터 동기화, 게임 시작/종료/중단
+    /// </summary>
+    private void OnLobbySocketMessage(string message)
+    {
+        GameDataSyncMessage socketMessage = JsonUtility.FromJson<GameDataSyncMessage>(message);
+        switch (socketMessage.type)
+        {
+            case "game_data_sync":
+                string mySteamId = SteamManager.Initialized ? SteamUser.GetSteamID().ToString() : "unknown";
+                if (socketMessage.steam_id == mySteamId) return;
+                OnGameDataSyncReceived(JsonUtility.FromJson<PlayerData>(socketMessage.game_data));
+                // 호스트가 먼저 보내고, 게스트는 받은 뒤 자신의 데이터로 응답
+                if (!_isHost) SendHostGameData();
+                break;
+            case "game_started":
+                HandleGameStarted(message);
+                break;
+            case "game_ended":
+                HandleGameEnded(message);
+                break;
+            case "game_interrupted":
+                HandleGameInterrupted(socketMessage.game_data);
+                break;
+        }
     }
     
     /// <summary>
@@ -211,6 +249,10 @@ public class LobbyManager : MonoBehaviour
     /// </summary>
     private void DisconnectLobbyWebSocket()
     {
+        if (_lobbySocket == null) return;
+        _lobbySocket.OnMessageReceived -= OnLobbySocketMessage;
+        Destroy(_lobbySocket);
+        _lobbySocket = null;
     }
     
     /// <summary>
@@ -826,23 +868,7 @@ public class LobbyManager : MonoBehaviour
         // DataManager에서 현재 플레이어 데이터 직접 가져오기
         var playerData = DataManager.Instance.nowPlayer;
         
-        // The field names of this anonymous object are the keys the server receives, so renaming a
-        // property changes the payload.
-        var gameData = new {
-            steam_id = SteamManager.Initialized ? SteamUser.GetSteamID().ToString() : "unknown",
-            stage_count_boolean = playerData.isStageClear,
-            boss_three_light = playerData.thirdStageLight,
-            max_stage = playerData.maxStage,
-            current_stage = playerData.currentStage,
-            pilot = playerData.pilot,
-            is_prologue = playerData.isPrologue,
-            is_real_end = playerData.isRealEnd,
-            is_drawn_line = playerData.isDrawLine,
-            is_heart = playerData.isHeart,
-            is_key_ani = playerData.isKeyAni
-        };
-
-        LobbyApiService.Instance.SendGameData(_currentLobby.lobby_id, gameData,
+        LobbyApiService.Instance.SendGameData(_currentLobby.lobby_id, playerData,
             () =>
             {
                 Debug.Log("✅ 호스트 게임 데이터 전송 완료");

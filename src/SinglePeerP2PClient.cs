@@ -117,14 +117,10 @@ public class SinglePeerP2PClient : TCPClient
         {
             if (peerClient != null && peerClient.Connected)
             {
-                // Disposing the writer closes the NetworkStream, so only the first message is sent
-                // and later sends fail.
-                using (var stream = peerClient.GetStream())
-                using (var writer = new StreamWriter(stream, Encoding.UTF8) { AutoFlush = true })
-                {
-                    writer.WriteLine(message);
-                    UnityEngine.Debug.Log($"Sent P2P message: {message}");
-                }
+                // The writer is not disposed, since that would close the peer's stream for later sends.
+                var writer = new StreamWriter(peerClient.GetStream(), Encoding.UTF8) { AutoFlush = true };
+                writer.WriteLine(message);
+                UnityEngine.Debug.Log($"Sent P2P message: {message}");
             }
             else
             {
