@@ -44,6 +44,9 @@ public static class Program
             try { Run(line); }
             catch (Exception e) { Console.WriteLine("! " + e.Message); }
         }
+        // Quitting destroys every object, as the player does (a lobby is left on the way out).
+        Engine.Reset();
+        System.Threading.Thread.Sleep(500);
         return 0;
     }
 
@@ -51,6 +54,7 @@ public static class Program
     {
         string[] p = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
         string arg = p.Length > 1 ? p[1] : "";
+        string rest = line.Substring(p[0].Length).Trim();
         switch (p[0].ToLowerInvariant())
         {
             case "help": Console.WriteLine(Help); return;
@@ -61,12 +65,12 @@ public static class Program
             case "scroll": Input.Scroll(Float(arg)); break;
             case "drag": DragZoom(Float(arg)); break;
             case "hover": Hover(arg, p.Length > 2 && p[2] == "off"); break;
+            case "load": Engine.LoadNow(arg); break;
             case "slider": Find<Slider>(arg).value = Float(p[2]); break;
             case "dropdown": Find<TMP_Dropdown>(arg).value = int.Parse(p[2]); break;
             case "type": Type(arg, p.Length > 2 ? p[2] : ""); break;
             case "wait": Engine.RunSeconds(Float(arg)); return;
-            case "load": Engine.LoadNow(arg); break;
-            case "dump": Console.Write(Dump(arg)); return;
+            case "dump": Console.Write(Dump(rest)); return;
             case "quit": Application.Quit(); return;
             default: Console.WriteLine("! unknown command; type help"); return;
         }

@@ -159,6 +159,8 @@ public static class SceneBuilders
         ui.character2Sprite = Sprite.Blank("Moon");
 
         Obj("GameStateManager").AddComponent<GameStateManager>();
+        Obj("GameDataSyncExample").AddComponent<GameDataSyncExample>();
+        ui.joinWithCodeButton.onClick.AddListener(ui.OnGuestJoined);
     }
 
     private static void Stage()
@@ -351,9 +353,9 @@ public static class SceneBuilders
     private static void AnswerBoard(MonoBehaviour board, MapParsing parser, Transform canvas)
     {
         Set(board, "mapParser", parser);
-        Set(board, "prefabs", Prefabs("AnswerTile", 5, n => HostKit.Prefab(n, typeof(RectTransform), typeof(Image))));
-        Set(board, "carvePrefab1", HostKit.Prefab("AnswerSunMark", typeof(RectTransform), typeof(Image)));
-        Set(board, "carvePrefab2", HostKit.Prefab("AnswerMoonMark", typeof(RectTransform), typeof(Image)));
+        Set(board, "prefabs", Prefabs("AnswerTile", 5));
+        Set(board, "carvePrefab1", HostKit.Prefab("AnswerSunMark", typeof(SpriteRenderer)));
+        Set(board, "carvePrefab2", HostKit.Prefab("AnswerMoonMark", typeof(SpriteRenderer)));
         Set(board, "canvasTransform", (RectTransform)canvas);
     }
 
@@ -424,6 +426,13 @@ public static class SceneBuilders
         tutorial.nextTile = Button("NextTile", canvas, tutorial.Move).gameObject;
         tutorial.nextTileUp = Button("NextTileUp", canvas, tutorial.Move).gameObject;
         tutorial.Answer = Button("LinkButton", canvas, tutorial.Link).gameObject;
+        tutorial.cover = Obj("Cover", canvas);
+        tutorial.R = Obj("RKey", canvas);
+        tutorial.E = Obj("EKey", canvas);
+        tutorial.tabBox = Obj("TabBox", canvas);
+        // 각 장면이 켤 때까지 숨겨 둔다
+        foreach (var hidden in new[] { tutorial.nextTile, tutorial.nextTileUp, tutorial.Answer, tutorial.cover, tutorial.R, tutorial.E, tutorial.tabBox })
+            hidden.SetActive(false);
         tutorial.imageTexture = Add<RawImage>("MainFrame", canvas);
     }
 

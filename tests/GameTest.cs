@@ -36,6 +36,8 @@ public abstract class GameTest : IDisposable
         var data = new PlayerData { maxStage = 1, currentStage = 1, pilot = 1, musicSound = 1f, sfxSound = 1f, isKeyAni = true, typeOfResolution = 2 };
         save?.Invoke(data);
         File.WriteAllText(Path.Combine(dataPath, "save.json"), JsonUtility.ToJson(data));
+        // The achievement manager has its stats before any screen, as after the title.
+        for (int i = 0; i < 10 && !SteamAchievementManager.Instance.IsReady; i++) Engine.RunFrames(1);
         Engine.LoadNow(scene);
         Engine.RunFrames(3);
     }

@@ -29,7 +29,7 @@ namespace UnityEngine
         public static bool QuitRequested { get; internal set; }
         public static float FrameTime = 0.02f;
 
-        internal static void Print(string line) { Output.Add(line); Console.WriteLine(line); }
+        internal static void Print(string line) { lock (Output) { Output.Add(line); Console.WriteLine(line); } }
 
         // ---------- host part ----------
         public static void RegisterScene(string name, Action builder) => scenes[name] = builder;

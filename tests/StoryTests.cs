@@ -1,0 +1,124 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class StoryTests : GameTest
+{
+    private static string Text(string name) => Find<TMPro.TMP_Text>(name).text;
+
+    [Fact]
+    public void PrologueShowsItsLinesInTheSavedLanguageOnePerClickThenLeavesForTheStageMap()
+    {
+        Start("Dialogue", d => { d.isPrologue = true; d.languageNum = 1; });
+        Assert.Equal("There was a time when two stars crossed the night sky.", Text("DialogueText"));
+        Assert.Equal("", Text("CharactorText"));
+        Assert.Equal("bg0", Find<PrologueDialogue>().backgroundPanel.sprite.name);
+        Assert.Equal("prologue_1", Find<PrologueDialogue>().panelImage.sprite.name);
+        Assert.False(DataManager.Instance.nowPlayer.isPrologue);
+
+        Do("click NextButton");
+        Do("click NextButton");
+        Assert.Equal("Helian", Text("UICharactorText"));
+        Assert.True(Find<CharacterManager>().characters[0].activeSelf);
+        Assert.Equal(1, Played("2"));
+
+        Do("click ScriptLogButton");
+        Engine.RunFrames(1);
+        Assert.Equal(3, Find<PrologueDialogue>().contentContainer.childCount);
+        Do("click ScriptBackButton");
+
+        Do("click NextButton");
+        Do("click NextButton");
+        Assert.Equal("Stage", Scene);
+    }
+
+    [Fact]
+    public void AStageStoryPlaysInKoreanAndTheHiddenStageEndsInTheCredits()
+    {
+        Start("Dialogue", d => d.currentStage = 0);
+        Assert.Equal("아무도 모르는 별이 빛났다.", Text("DialogueText"));
+        Assert.True(Unlocked("ACH_API_HIDDEN_ENDING"));
+        Do("click NextButton");
+        Assert.Equal("Credit", Scene);
+    }
+
+    [Fact]
+    public void SkippingTheLastStageStoryUnlocksTheNormalEnding()
+    {
+        Start("Dialogue", d => d.currentStage = 21);
+        Assert.True(Unlocked("ACH_API_NORMAL_ENDING"));
+        Do("click SkipButton");
+        Assert.Equal("Stage", Scene);
+    }
+
+    [Fact]
+    public void UIOffHidesAndShowsTheDialogue()
+    {
+        Start("Dialogue", d => d.currentStage = 1);
+        var ui = Find<UIOffScript>();
+        ui.UI.SetActive(true);
+        Do("click UIOffButton");
+        Assert.False(ui.UI.activeSelf);
+        Assert.False(ui.nextButton.gameObject.activeSelf);
+        Do("click UIOffButton");
+        Assert.True(ui.nextButton.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ParserReadsFieldsCutScenesAndCommasInText()
+    {
+        Start("Dialogue", d => d.currentStage = 1);
+        var lines = Find<DialogueParser>().Parse("Script_KR");
+        Assert.Equal(10, lines.Length);
+        Assert.Equal(100, lines[0].stage);
+        Assert.Equal("prologue_1", lines[0].cutScene[0]);
+        Assert.Null(lines[2].cutScene[0]);
+        Assert.Equal("내 쪽에서는 돌아가 있어. 같이 맞춰 보자.", lines[3].contexts);
+        Assert.Empty(Find<DialogueParser>().Parse("Missing"));
+    }
+
+    [Fact]
+    public void TutorialLinesComeByTutorialAndLanguage()
+    {
+        Assert.Equal("Key tutorial line 1", TutorialJsonReader.GetLines(TutorialType.Key, "EN")[0]);
+        Assert.Equal("구성 요소 튜토리얼 1", TutorialJsonReader.GetLines(TutorialType.Component, "KR")[0]);
+    }
+
+    /// <summary>Plays a tutorial as a player: reads on, presses the keys asked for, clicks what shows.</summary>
+    private static void PlayThrough(params string[] buttons)
+    {
+        for (int i = 0; i < 400 && Scene != "Stage"; i++)
+        {
+            foreach (var name in buttons)
+            {
+                var button = Object.FindObjectsByType<UnityEngine.UI.Button>(FindObjectsSortMode.None).FirstOrDefault(b => b.name == name);
+                // A next tile is stepped on only while the cover asks for it.
+                bool asked = !name.StartsWith("NextTile") || Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Any(t => t.name == "Cover");
+                if (button != null && button.interactable && asked) Do("click " + name);
+            }
+            Do("key R"); Do("key E"); Do("key Tab");
+            Engine.RunSeconds(0.5f);
+        }
+    }
+
+    [Fact]
+    public void KeyTutorialWalksEveryActToTheStageMap()
+    {
+        Start("TutorialKey", d => d.languageNum = 1);
+        PlayThrough("DialogueWindow", "LinkButton", "NextTileUp", "NextTile");
+        Assert.Equal("Stage", Scene);
+        Assert.Equal(1, Played("Record"));
+        Assert.Equal(2, Played("Mark"));
+        Assert.Equal(1, Played("Connect"));
+        Assert.Equal(1, Played("Clear"));
+    }
+
+    [Fact]
+    public void ComponentTutorialWalksEveryActToTheStageMap()
+    {
+        Start("TutorialComponents");
+        PlayThrough("ClickDialogue", "LinkButton");
+        Assert.Equal("Stage", Scene);
+        Assert.True(Played("Mark") >= 2 && Played("Connect") > 0);
+    }
+}
