@@ -139,6 +139,11 @@ public static class SceneBuilders
         var lobbyId = Add<InputField>("LobbyIdInput", panel.transform);
         Button("JoinLobbyButton", panel.transform, () => manager.JoinLobby(lobbyId.text));
         Button("LeaveLobbyButton", panel.transform, manager.LeaveOrDestroyLobby);
+        Button("FriendsButton", panel.transform, () =>
+        {
+            foreach (var friend in SteamFriendService.Instance.GetFriendList()) SteamFriendService.Instance.GetFriendStatus(friend);
+            SteamFriendService.Instance.OpenFriendsOverlay();
+        });
 
         var characters = panel.AddComponent<ChangeCharactor>();
         characters._SunButton = Button("SunButton", panel.transform);

@@ -26,6 +26,7 @@ public abstract class GameTest : IDisposable
 
     public void Dispose()
     {
+        if (Environment.GetEnvironmentVariable("TEST_LOG") != null) File.AppendAllLines(Environment.GetEnvironmentVariable("TEST_LOG"), Engine.Output);
         Engine.Reset();
         Directory.Delete(dataPath, true);
     }

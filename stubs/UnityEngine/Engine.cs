@@ -67,7 +67,9 @@ namespace UnityEngine
         /// <summary>Forgets every object, input and output; for tests that start again.</summary>
         public static void Reset()
         {
-            foreach (var go in objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
+            // OnDestroy may create objects (a singleton looked up on the way out); they go too.
+            for (int i = 0; i < 10 && objects.Count > 0; i++)
+                foreach (var go in objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
             objects.Clear(); pendingAwake.Clear(); destroyQueue.Clear(); invokes.Clear(); Output.Clear();
             pendingScene = null; QuitRequested = false; ActiveScene = "";
             Input.Clear();

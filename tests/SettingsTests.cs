@@ -1,0 +1,167 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class SettingsTests : GameTest
+{
+    [Fact]
+    public void SettingsChangeVolumeResolutionAndLanguageAndSurviveARestart()
+    {
+        Start("LobbyScene");
+        Do("click OptionButton");
+        Assert.False(Find<Button>("OptionButton").interactable);
+
+        Do("slider MusicSlider 0.3");
+        Do("slider SfxSlider 0.6");
+        Assert.Equal(0.3f, Find<SettingManager>().musicSource.volume);
+        Assert.Equal(0.3f, LobbySoundManager.Instance.musicSource.volume);
+        Assert.Equal(0.6f, Find<SettingManager>().sfxSource.volume);
+
+        Do("dropdown ResolutionDropdown 0");
+        Assert.Equal((1366, 768), (Screen.width, Screen.height));
+        Assert.Equal(1, DataManager.Instance.GetTypeOfResolution());
+
+        Do("dropdown LanguageDropdown 1");
+        Assert.Equal(1, DataManager.Instance.GetLanguageNum());
+        Assert.Equal("Tip_EN_1", Find<Image>("TipImage0").sprite.name);
+
+        Do("click BackButton");
+        Assert.True(Find<Button>("OptionButton").interactable);
+
+        // 다시 시작해도 저장된 값이 그대로다
+        Engine.Reset();
+        Application.persistentDataPath = Application.persistentDataPath;
+        Engine.LoadNow("LobbyScene");
+        Engine.RunFrames(2);
+        Assert.Equal(0.3f, DataManager.Instance.nowPlayer.musicSound);
+        Assert.Equal(0.6f, DataManager.Instance.nowPlayer.sfxSound);
+        Assert.Equal(1, DataManager.Instance.GetTypeOfResolution());
+        Assert.Equal(1, DataManager.Instance.GetLanguageNum());
+    }
+
+    [Fact]
+    public void ResolutionOptionsApplyTheSizeAndLetterboxTheCamera()
+    {
+        Start("LobbyScene");
+        Do("click OptionButton");
+        var options = Find<ResolutionOptionsUI_Instant>();
+        Do("dropdown ResolutionOptionsDropdown 0");
+        Assert.Equal(options.mainCameraCtrl.resolutions[0].width, Screen.width);
+        Assert.Equal(options.mainCameraCtrl.fixedReferenceResolution, Find<CanvasScaler>("SettingCanvas").referenceResolution);
+        Assert.InRange(DataManager.Instance.GetTypeOfResolution(), 1, 2);
+    }
+
+    [Fact]
+    public void HoverIconsShowOnlyWhileTheOptionPanelIsClosed()
+    {
+        Start("LobbyScene");
+        var icon = Find<ButtonHoverIcon>().hoverIcon;
+        Do("hover OptionButton");
+        Assert.True(icon.activeSelf);
+        Do("hover OptionButton off");
+        Assert.False(icon.activeSelf);
+        Do("click OptionButton");
+        Do("hover OptionButton");
+        Assert.False(icon.activeSelf);
+
+        Do("hover CelestialIcon");
+        Assert.True(Find<Animator>("CelestialIcon").GetBool("IsHovering"));
+    }
+
+    [Fact]
+    public void QuitSavesAndInitializeStartsANewGame()
+    {
+        Start("LobbyScene", d => { d.maxStage = 9; d.currentStage = 4; d.languageNum = 1; });
+        Do("click OptionButton");
+        Do("click InitializeButton");
+        Assert.Equal(1, DataManager.Instance.GetMaxStage());
+        Assert.True(DataManager.Instance.nowPlayer.isPrologue);
+        Assert.Equal(1, DataManager.Instance.GetLanguageNum());
+
+        Do("click QuitButton");
+        Assert.True(Engine.QuitRequested);
+        Assert.Contains("\"maxStage\":1", File.ReadAllText(Path.Combine(Application.persistentDataPath, "save.json")));
+    }
+
+    [Fact]
+    public void ClearingTheNewestStageOpensTheNextAndFlagsItsLine()
+    {
+        Start("Stage", d => { d.maxStage = 4; });
+        var data = DataManager.Instance;
+        data.ClearStage(2);
+        Assert.Equal(4, data.GetMaxStage());
+        Assert.False(data.GetIsDrawLine());
+        data.ClearStage(4);
+        Assert.Equal(5, data.GetMaxStage());
+        Assert.True(data.GetIsDrawLine());
+
+        data.nowPlayer.maxStage = 21;
+        data.ClearStage(21);
+        Assert.Equal(21, data.GetMaxStage());
+    }
+
+    [Fact]
+    public void ThirdChapterLightsMapStagesTwelveToTwentyOneAndOpenTheRealEnd()
+    {
+        Start("Stage", d => { d.maxStage = 21; d.isStageClear[21] = true; });
+        var data = DataManager.Instance;
+        for (int stage = 12; stage <= 20; stage++) data.SetThirdStageLight(stage, 50f);
+        data.CheckRealEnd();
+        Assert.False(data.nowPlayer.isRealEnd);
+        data.SetThirdStageLight(21, 10f);
+        Assert.Equal(10f, data.nowPlayer.thirdStageLight[9]);
+        data.CheckRealEnd();
+        Assert.True(data.nowPlayer.isRealEnd);
+    }
+
+    [Fact]
+    public void MultiplayerProgressIsReadFromTheMergedCopy()
+    {
+        Start("Stage", d => { d.maxStage = 3; });
+        var data = DataManager.Instance;
+        var clear = new bool[22];
+        clear[7] = true;
+        var lights = new bool[10];
+        lights[0] = true;
+        data.CopyStageArray(clear, lights);
+        data.multiMaxStage = 8;
+        Assert.False(data.GetIsStageClear(7));
+
+        data.isMulti = true;
+        Assert.Equal(8, data.GetMaxStage());
+        Assert.True(data.GetIsStageClear(7));
+        Assert.True(data.GetThirdStageLight(12) > 0f);
+        data.ClearStage(8);
+        Assert.Equal(9, data.GetMaxStage());
+        Assert.Equal(3, data.nowPlayer.maxStage);
+    }
+
+    [Fact]
+    public void AchievementsReachTheSteamStandInPersistAndShowInTheList()
+    {
+        Start("MainGame");
+        AchievementManager.Instance.OnStageStart();
+        Engine.RunSeconds(27.1f);
+        Assert.True(Unlocked("ACH_API_AFK"));
+        Assert.Equal((1, 15), SteamAchievementHelper.GetProgress());
+
+        Steamworks.SteamClient.Reset();
+        Assert.True(Unlocked("ACH_API_AFK"));
+    }
+
+    [Fact]
+    public void TheAchievementListShowsProgressAndTheDummyBackendOnlyLogs()
+    {
+        Start("LobbyScene");
+        SteamAchievementHelper.UnlockAchievement("ACH_API_DIZZY");
+        Find<AchievementUI>().LoadAndDisplayAchievements();
+        Assert.True(Logged("진행도: 1/15"));
+        Assert.True(Logged("✅ Dizzy"));
+
+        new DummyAchievementBackend().Unlock("ACH_API_AFK");
+        Assert.True(Logged("[ACH] UNLOCK: ACH_API_AFK"));
+        Assert.False(Unlocked("ACH_API_AFK"));
+    }
+}
