@@ -118,7 +118,7 @@ public class SinglePeerP2PClient : TCPClient
             if (peerClient != null && peerClient.Connected)
             {
                 // The writer is not disposed, since that would close the peer's stream for later sends.
-                var writer = new StreamWriter(peerClient.GetStream(), Encoding.UTF8) { AutoFlush = true };
+                var writer = new StreamWriter(peerClient.GetStream(), new UTF8Encoding(false)) { AutoFlush = true };
                 writer.WriteLine(message);
                 UnityEngine.Debug.Log($"Sent P2P message: {message}");
             }

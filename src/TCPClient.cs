@@ -143,7 +143,9 @@ public class TCPClient
     public void Disconnect()
     {
         // Nulling client makes a second call do nothing, and it also stops the receive loop's
-        // condition.
+        // condition. The receive thread calls this too when closing breaks its read, so the two
+        // calls take turns.
+        lock (this)
         if (client != null)
         {
             Debug.Log("Disconnecting from server...");

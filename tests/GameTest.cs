@@ -52,9 +52,10 @@ public abstract class GameTest : IDisposable
         Engine.RunSeconds(1.5f);
     }
 
-    protected static int Played(string clip) => Engine.Output.Count(l => l.StartsWith("[speaker]") && l.Contains($" plays {clip} "));
+    protected static int Played(string clip) { lock (Engine.Output) return Engine.Output.Count(l => l.StartsWith("[speaker]") && l.Contains($" plays {clip} ")); }
 
-    protected static bool Logged(string text) => Engine.Output.Any(l => l.Contains(text));
+    // The network clients log from their own threads, so the output is read under its lock.
+    protected static bool Logged(string text) { lock (Engine.Output) return Engine.Output.Any(l => l.Contains(text)); }
 
     protected static bool Unlocked(string id) => SteamUserStats.GetAchievement(id, out bool done) && done;
 

@@ -180,7 +180,7 @@ class Lobby
     public void Add(string steamId, bool host)
     {
         string now = DateTime.UtcNow.ToString("o");
-        players.Add(new PlayerInfo { steam_id = steamId, name = "Player " + steamId[^4..], persona_name = "Player " + steamId[^4..], is_host = host, join_time = now, last_seen = now });
+        players.Add(new PlayerInfo { steam_id = steamId, name = "Player " + steamId, persona_name = "Player " + steamId, is_host = host, join_time = now, last_seen = now });
         current_players = players.Count;
         updated_at = now;
     }
