@@ -74,7 +74,10 @@ public static class Program
             case "quit": Application.Quit(); return;
             default: Console.WriteLine("! unknown command; type help"); return;
         }
+        string scene = Engine.ActiveScene;
         Engine.RunFrames(1);
+        // A new scene gets its first frame too, so it is ready for the next command.
+        if (Engine.ActiveScene != scene) Engine.RunFrames(1);
     }
 
     private static float Float(string s) => float.Parse(s, CultureInfo.InvariantCulture);

@@ -36,7 +36,7 @@ public static class SceneBuilders
         if (DataManager.Instance != null) return;
         Obj("DataManager").AddComponent<DataManager>();
         Obj("AchievementManager").AddComponent<AchievementManager>();
-        SteamAchievementManager.Instance.enabled = true;
+        _ = SteamAchievementManager.Instance;
         var sound = Obj("SettingManager").AddComponent<SettingManager>();
         sound.musicSource = Add<AudioSource>("Music", sound.transform);
         sound.sfxSource = Add<AudioSource>("SFX", sound.transform);

@@ -185,6 +185,22 @@ public class PuzzleTests : GameTest
     }
 
     [Fact]
+    public void TheFirstStageSixClearGoesOnceToTheHeartTutorial()
+    {
+        Start("MainGame", d => { d.currentStage = 6; d.maxStage = 6; });
+        ToPartner.instance.correct = true;
+        Do("click SuccessButton");
+        Assert.Equal("HeartTuto", Scene);
+        Assert.Contains("\"isHeart\":true", System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "save.json")));
+
+        Engine.LoadNow("MainGame");
+        Engine.RunFrames(1);
+        ToPartner.instance.correct = true;
+        Do("click SuccessButton");
+        Assert.Equal("Success", Scene);
+    }
+
+    [Fact]
     public void AWrongAnswerCostsOneTryAfterTwoSeconds()
     {
         Start("MainGame");

@@ -19,7 +19,6 @@ namespace Steamworks
         public bool IsValid() => m_SteamID != 0;
         public static bool operator ==(CSteamID a, CSteamID b) => a.m_SteamID == b.m_SteamID;
         public static bool operator !=(CSteamID a, CSteamID b) => !(a == b);
-        public static explicit operator ulong(CSteamID id) => id.m_SteamID;
         public bool Equals(CSteamID o) => this == o;
         public override bool Equals(object o) => o is CSteamID c && this == c;
         public override int GetHashCode() => m_SteamID.GetHashCode();
@@ -92,8 +91,6 @@ namespace Steamworks
         CallResult(APIDispatchDelegate h) { handler = h; SteamClient.callbacks.Add(this); }
         public static CallResult<T> Create(APIDispatchDelegate func = null) => new CallResult<T>(func);
         public void Set(SteamAPICall_t h, APIDispatchDelegate func = null) { call = h.m_SteamAPICall; }
-        public bool IsActive() => call != 0;
-        public void Cancel() => call = 0;
         public void Deliver(ulong c, object payload)
         {
             if (c != call || !(payload is T t)) return;
@@ -109,8 +106,6 @@ namespace Steamworks
         readonly DispatchDelegate handler;
         Callback(DispatchDelegate h) { handler = h; SteamClient.callbacks.Add(this); }
         public static Callback<T> Create(DispatchDelegate func) => new Callback<T>(func);
-        public void Unregister() => SteamClient.callbacks.Remove(this);
-        public void Dispose() => Unregister();
         public void Deliver(ulong c, object payload) { if (payload is T t) handler?.Invoke(t); }
     }
 
@@ -151,7 +146,6 @@ namespace Steamworks
         public static string GetFriendPersonaName(CSteamID id) => (string)Friend(id)?["name"] ?? "[unknown]";
         public static EPersonaState GetFriendPersonaState(CSteamID id) => (EPersonaState)((int?)Friend(id)?["state"] ?? 0);
         public static void ActivateGameOverlay(string dialog) => Debug.Log($"[steam] overlay opens {dialog}");
-        public static void ActivateGameOverlayInviteDialog(CSteamID lobby) => Debug.Log($"[steam] overlay opens invite dialog for {lobby}");
     }
 
     public static class SteamUserStats
@@ -181,7 +175,6 @@ namespace Steamworks
             if (!Unlocked.ContainsKey(id)) Unlocked[id] = (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             return true;
         }
-        public static bool ClearAchievement(string id) { Unlocked.Remove(id); return Known(id); }
         public static bool StoreStats()
         {
             File.WriteAllText(File_, Newtonsoft.Json.JsonConvert.SerializeObject(Unlocked));
