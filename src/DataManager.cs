@@ -42,7 +42,7 @@ public class DataManager : MonoBehaviour
         LoadData();
     }
 
-    public void LoadData()
+    private void LoadData()
     {
         if (File.Exists(SavePath))
         {

@@ -173,8 +173,6 @@ namespace UnityEngine
         public void SetTrigger(int id) { triggers.Add(id); state = names.TryGetValue(id, out var n) ? n : state; stateTime = Time.time; }
         public void ResetTrigger(string name) => triggers.Remove(StringToHash(name));
         public void ResetTrigger(int id) => triggers.Remove(id);
-        /// <summary>The triggers set so far, for tests and the host.</summary>
-        public IReadOnlyList<string> Triggers => triggers.Select(t => names.TryGetValue(t, out var n) ? n : t.ToString()).ToList();
         public void SetBool(string name, bool v) => bools[StringToHash(name)] = v;
         public void SetBool(int id, bool v) => bools[id] = v;
         public bool GetBool(string name) => bools.TryGetValue(StringToHash(name), out var v) && v;

@@ -33,7 +33,6 @@ namespace UnityEngine
 
         // ---------- host part ----------
         public static void RegisterScene(string name, Action builder) => scenes[name] = builder;
-        public static bool HasScene(string name) => scenes.ContainsKey(name);
 
         /// <summary>Builds a scene at once; fields set by the builder are in place before Awake runs.</summary>
         public static void LoadNow(string name)
