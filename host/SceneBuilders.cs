@@ -11,15 +11,13 @@ using static HostKit;
 /// </summary>
 public static class SceneBuilders
 {
-    public const string FailScene = "Fail";
-
     public static void RegisterAll()
     {
         Register("LobbyScene", LobbyScene);
         Register("Stage", Stage);
         Register("MainGame", MainGame);
         Register("Success", Success);
-        Register(FailScene, Fail);
+        Register("Fail", Fail);
         Register("Dialogue", Dialogue);
         Register("TutorialKey", TutorialKey);
         Register("TutorialComponents", TutorialComponents);
@@ -56,7 +54,7 @@ public static class SceneBuilders
     private static void Settings(Transform canvas)
     {
         var panel = Obj("SettingPanel", canvas);
-        var controller = panel.AddComponent<UIController>();
+        var controller = Obj("UIController", canvas).AddComponent<UIController>();
         controller._musicSlider = Add<Slider>("MusicSlider", panel.transform);
         controller._sfxSlider = Add<Slider>("SfxSlider", panel.transform);
         controller._musicSlider.onValueChanged.AddListener(v => controller.MusicVolume());
@@ -191,16 +189,13 @@ public static class SceneBuilders
         fader.secondScreenRightArrow = Button("SecondRightArrow", pages[1].transform);
         fader.thirdScreenLeftArrow = Button("ThirdLeftArrow", pages[2].transform);
 
+        var changer = Obj("SceneChanger", canvas).AddComponent<SceneChanger>();
         // 스테이지 버튼: 1~5, 6~11, 12~21 페이지, 히든 0은 마지막 페이지
         for (int stage = 0; stage <= 21; stage++)
         {
             int s = stage;
             var page = stage == 0 || stage >= 12 ? pages[2] : stage >= 6 ? pages[1] : pages[0];
-            Button("Stage" + s, page.transform, () =>
-            {
-                DataManager.Instance.SetCurrentStage(s);
-                SceneManager.LoadScene("MainGame");
-            });
+            Button("Stage" + s, page.transform, () => changer.LoadStage(s));
         }
 
         var background = Obj("Background", canvas).AddComponent<ChangeBackgroundScreen>();

@@ -145,6 +145,7 @@ public partial class Celestial : MonoBehaviour
                 Destroy(child.gameObject);
             }
 
+            settingManager.PlayGameBGM();
             celSwitch = false;
         }
     }

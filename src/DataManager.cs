@@ -50,6 +50,8 @@ public class DataManager : MonoBehaviour
         }
         else
         {
+            nowPlayer.musicSound = 1f;
+            nowPlayer.sfxSound = 1f;
             Initialize();
         }
     }
@@ -73,8 +75,8 @@ public class DataManager : MonoBehaviour
             pilot = 1,
             isPrologue = true,
             isKeyAni = true,
-            musicSound = old.musicSound > 0f ? old.musicSound : 1f,
-            sfxSound = old.sfxSound > 0f ? old.sfxSound : 1f,
+            musicSound = old.musicSound,
+            sfxSound = old.sfxSound,
             typeOfResolution = old.typeOfResolution,
             languageNum = old.languageNum
         };

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public partial class Map : MonoBehaviour
@@ -600,6 +601,11 @@ public partial class Map : MonoBehaviour
         yield return new WaitForSeconds(2f);
         ToPartner.instance.toAnswerLimit--;
         Debug.Log(string.Format("[DecrementAnswerLimit] 현재 남은 횟수: {0}", ToPartner.instance.toAnswerLimit));
+        if (ToPartner.instance.toAnswerLimit <= 0)
+        {
+            ToPartner.instance.gameover = true;
+            SceneManager.LoadScene("Fail");
+        }
     }
 
     /// <summary>

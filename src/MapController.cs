@@ -59,6 +59,7 @@ public class MapController : MonoBehaviour
             return;
         }
 
+        mapView.ClearAll();
         mapView.Render(mapData, mapModel, pilot);
     }
 

@@ -40,21 +40,18 @@ public class MapUIFader : MonoBehaviour
         panel1.SetActive(false);
         panel2.SetActive(false);
         panel3.SetActive(false);
-        // Every branch currently opens the first page whatever the current stage.
         if (DataManager.Instance.nowPlayer.currentStage < 6)
         {
             StartCoroutine(FadeInFirstPanel());
         }
         else if (DataManager.Instance.nowPlayer.currentStage < 12)
         {
-            StartCoroutine(FadeInFirstPanel());
+            StartCoroutine(FadeInSecondPanel());
         }
         else
         {
-            StartCoroutine(FadeInFirstPanel());
+            StartCoroutine(FadeInThirdPanel());
         }
-        // Every branch hides both right arrows, so the second and third pages cannot be reached
-        // from them whatever maxStage is.
         if (DataManager.Instance.nowPlayer.maxStage < 6)
         {
 
@@ -63,12 +60,6 @@ public class MapUIFader : MonoBehaviour
         }
         else if (DataManager.Instance.nowPlayer.maxStage < 12)
         {
-            firstScreenRightArrow.gameObject.SetActive(false);
-            secondScreenRightArrow.gameObject.SetActive(false);
-        }
-        else
-        {
-            firstScreenRightArrow.gameObject.SetActive(false);
             secondScreenRightArrow.gameObject.SetActive(false);
         }
 

@@ -130,6 +130,8 @@ public class MapView : MonoBehaviour
         ClearGrid(baseTileObjects);
         ClearGrid(discoveredTileObjects);
         ClearGrid(carvedTileObjects);
+        discoveredTileObjects = null;
+        carvedTileObjects = null;
     }
 
     private void RefreshDiscoveredTiles(MapData mapData, MapModel mapModel)

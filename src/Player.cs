@@ -516,6 +516,7 @@ public class Player : MonoBehaviour
         ToPartner.instance.InitializeRealPositionPartner();
         StartCoroutine(ReturnToIdleRoutine());
         Map.instance.PlaceTiles();
+        FindAnyObjectByType<MapController>()?.RenderCurrentPilotMap();
         UpdateAllFollowers();
         ToPartner.instance.DrawMinimapFromPilotData();
         AchievementManager.Instance?.OnViewpointToggled();

@@ -99,9 +99,15 @@ public class PuzzleTests : GameTest
     public void TabSwitchesToTheOtherPilotAndTenQuickSwitchesMakeYouDizzy()
     {
         Start("MainGame");
+        Do("key R");
+        Do("key E");
         Do("key Tab");
+        Engine.RunFrames(1);
         Assert.Equal(2, Player.Instance.pilot);
         Assert.Contains(Player.Instance.transform.Cast<Transform>(), t => t.name == "Inotera(Clone)");
+        var view = Find<MapView>().transform.Cast<Transform>().ToList();
+        Assert.DoesNotContain(view, t => t.name == "SunMark(Clone)");
+        Assert.Equal(25, view.Count(t => t.name == "Cover(Clone)"));
         Assert.False(Unlocked("ACH_API_DIZZY"));
 
         for (int i = 0; i < 9; i++) Do("key Tab");
@@ -150,6 +156,7 @@ public class PuzzleTests : GameTest
         Do("key C");
         Engine.RunFrames(1);
         Assert.False(toggle.canvases[2].enabled);
+        Assert.Equal(2, Played("GameBGM"));
         Assert.DoesNotContain(celestial.transform.Cast<Transform>(), t => t.CompareTag("Player1Tile"));
     }
 
@@ -201,7 +208,7 @@ public class PuzzleTests : GameTest
     }
 
     [Fact]
-    public void AWrongAnswerCostsOneTryAfterTwoSeconds()
+    public void WrongAnswersCostATryAfterTwoSecondsAndTheLastOpensTheFailureScreen()
     {
         Start("MainGame");
         Do("click AnswerButton");
@@ -210,6 +217,18 @@ public class PuzzleTests : GameTest
         Engine.RunSeconds(0.3f);
         Assert.Equal(2, ToPartner.instance.toAnswerLimit);
         Do("click SuccessButton");
+        Assert.Equal("MainGame", Scene);
+
+        Do("click AnswerButton");
+        Engine.RunSeconds(4.2f);
+        Assert.Equal("MainGame", Scene);
+        Do("click AnswerButton");
+        Engine.RunSeconds(4.2f);
+        Assert.True(ToPartner.instance.gameover);
+        Assert.Equal("Fail", Scene);
+        Assert.True(Unlocked("ACH_API_BEGINNER_STRUGGLE"));
+        Assert.Equal(1, Played("Fail"));
+        Do("click RetryButton");
         Assert.Equal("MainGame", Scene);
     }
 

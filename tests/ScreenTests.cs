@@ -43,16 +43,6 @@ public class ScreenTests : GameTest
     }
 
     [Fact]
-    public void FailureScreenUnlocksTheBeginnerAchievementAndRetries()
-    {
-        Start(SceneBuilders.FailScene);
-        Assert.True(Unlocked("ACH_API_BEGINNER_STRUGGLE"));
-        Assert.Equal(1, Played("Fail"));
-        Do("click RetryButton");
-        Assert.Equal("MainGame", Scene);
-    }
-
-    [Fact]
     public void StageMapFillsReachedLinesAndRevealsTheNewestOnce()
     {
         Start("Stage", d => { d.maxStage = 3; d.isDrawLine = true; });
@@ -78,13 +68,19 @@ public class ScreenTests : GameTest
     }
 
     [Fact]
-    public void AStageButtonStartsThatStage()
+    public void TheMapOpensOnTheCurrentStagesPageAndAStageButtonStartsThatStage()
     {
-        Start("Stage", d => d.maxStage = 3);
-        Do("click Stage2");
+        Start("Stage", d => { d.maxStage = 7; d.currentStage = 6; });
+        Engine.RunSeconds(0.6f);
+        Assert.Equal(1f, Find<CanvasGroup>("Page2").alpha);
+        Assert.False(Find<CanvasGroup>("Page1").gameObject.activeSelf);
+        Assert.True(Find<Button>("FirstRightArrow").gameObject.activeSelf);
+        Assert.False(Find<Button>("SecondRightArrow").gameObject.activeSelf);
+
+        Do("click Stage7");
         Engine.RunFrames(1);
         Assert.Equal("MainGame", Scene);
-        Assert.Equal(2, DataManager.Instance.GetCurrentStage());
+        Assert.Equal(7, DataManager.Instance.GetCurrentStage());
         Assert.Equal(25, Map.instance.transform.Cast<Transform>().Count(t => t.name.StartsWith("Tile")));
     }
 

@@ -35,6 +35,7 @@ public class SettingsTests : GameTest
         Application.persistentDataPath = Application.persistentDataPath;
         Engine.LoadNow("LobbyScene");
         Engine.RunFrames(2);
+        Assert.Equal((1366, 768), (Screen.width, Screen.height));
         Assert.Equal(0.3f, DataManager.Instance.nowPlayer.musicSound);
         Assert.Equal(0.6f, DataManager.Instance.nowPlayer.sfxSound);
         Assert.Equal(1, DataManager.Instance.GetTypeOfResolution());
@@ -73,10 +74,11 @@ public class SettingsTests : GameTest
     [Fact]
     public void QuitSavesAndInitializeStartsANewGame()
     {
-        Start("LobbyScene", d => { d.maxStage = 9; d.currentStage = 4; d.languageNum = 1; });
+        Start("LobbyScene", d => { d.maxStage = 9; d.currentStage = 4; d.languageNum = 1; d.musicSound = 0f; });
         Do("click OptionButton");
         Do("click InitializeButton");
         Assert.Equal(1, DataManager.Instance.GetMaxStage());
+        Assert.Equal(0f, DataManager.Instance.nowPlayer.musicSound);
         Assert.True(DataManager.Instance.nowPlayer.isPrologue);
         Assert.Equal(1, DataManager.Instance.GetLanguageNum());
 

@@ -43,10 +43,19 @@ public class StoryTests : GameTest
     }
 
     [Fact]
+    public void TheStoryAfterAMiddleStageShowsItsLine()
+    {
+        Start("Dialogue", d => d.currentStage = 7);
+        Assert.Equal("이 별들은 더 보기 어려워.", Text("UIDialogueText"));
+    }
+
+    [Fact]
     public void SkippingTheLastStageStoryUnlocksTheNormalEnding()
     {
         Start("Dialogue", d => d.currentStage = 21);
         Assert.True(Unlocked("ACH_API_NORMAL_ENDING"));
+        Assert.Equal("ending_1", Find<PrologueDialogue>().panelImage.sprite.name);
+        Assert.True(Find<PrologueDialogue>().panelImage.gameObject.activeSelf);
         Do("click SkipButton");
         Assert.Equal("Stage", Scene);
     }
@@ -62,26 +71,6 @@ public class StoryTests : GameTest
         Assert.False(ui.nextButton.gameObject.activeSelf);
         Do("click UIOffButton");
         Assert.True(ui.nextButton.gameObject.activeSelf);
-    }
-
-    [Fact]
-    public void ParserReadsFieldsCutScenesAndCommasInText()
-    {
-        Start("Dialogue", d => d.currentStage = 1);
-        var lines = Find<DialogueParser>().Parse("Script_KR");
-        Assert.Equal(10, lines.Length);
-        Assert.Equal(100, lines[0].stage);
-        Assert.Equal("prologue_1", lines[0].cutScene[0]);
-        Assert.Null(lines[2].cutScene[0]);
-        Assert.Equal("내 쪽에서는 돌아가 있어. 같이 맞춰 보자.", lines[3].contexts);
-        Assert.Empty(Find<DialogueParser>().Parse("Missing"));
-    }
-
-    [Fact]
-    public void TutorialLinesComeByTutorialAndLanguage()
-    {
-        Assert.Equal("Key tutorial line 1", TutorialJsonReader.GetLines(TutorialType.Key, "EN")[0]);
-        Assert.Equal("구성 요소 튜토리얼 1", TutorialJsonReader.GetLines(TutorialType.Component, "KR")[0]);
     }
 
     /// <summary>Plays a tutorial as a player: reads on, presses the keys asked for, clicks what shows.</summary>

@@ -73,6 +73,7 @@ namespace UnityEngine
             pendingScene = null; QuitRequested = false; ActiveScene = "";
             Input.Clear();
             Time.Reset();
+            Screen.width = 1920; Screen.height = 1080;
         }
 
         public static void RunFrames(int n) { for (int i = 0; i < n && !QuitRequested; i++) Frame(); }
