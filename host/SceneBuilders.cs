@@ -137,11 +137,6 @@ public static class SceneBuilders
         var lobbyId = Add<InputField>("LobbyIdInput", panel.transform);
         Button("JoinLobbyButton", panel.transform, () => manager.JoinLobby(lobbyId.text));
         Button("LeaveLobbyButton", panel.transform, manager.LeaveOrDestroyLobby);
-        Button("FriendsButton", panel.transform, () =>
-        {
-            foreach (var friend in SteamFriendService.Instance.GetFriendList()) SteamFriendService.Instance.GetFriendStatus(friend);
-            SteamFriendService.Instance.OpenFriendsOverlay();
-        });
 
         var characters = panel.AddComponent<ChangeCharactor>();
         characters._SunButton = Button("SunButton", panel.transform);
@@ -163,7 +158,8 @@ public static class SceneBuilders
 
         Obj("GameStateManager").AddComponent<GameStateManager>();
         Obj("GameDataSyncExample").AddComponent<GameDataSyncExample>();
-        ui.joinWithCodeButton.onClick.AddListener(ui.OnGuestJoined);
+        // 손님이 들어왔다는 알림: 장면에서 OnGuestJoined를 부르는 이벤트 자리
+        Button("GuestJoinedButton", ui.transform, ui.OnGuestJoined);
     }
 
     private static void Stage()

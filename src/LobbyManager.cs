@@ -194,6 +194,7 @@ public class LobbyManager : MonoBehaviour
                     // Without Steam, the empty string is the comparison value.
                     _isHost = lobbyInfo.creator_steam_id == (SteamManager.Initialized ? SteamUser.GetSteamID().ToString() : "");
                     Debug.Log($"✅ 기존 로비 발견: {lobbyInfo.lobby_id}");
+                    ConnectLobbyWebSocket(lobbyInfo.lobby_id);
                     StartPolling();
                     UpdateLobbyMembersInfo();
                 }
@@ -494,12 +495,19 @@ public class LobbyManager : MonoBehaviour
                         // 전원 입장 여부 확인
                         bool isMemberChanged = _currentLobby.current_players != lobbyInfo.current_players;
                         _currentLobby = lobbyInfo;
+                        UpdateLobbyMembersInfo();
+                        UpdateCharacterInfo();
+                        
+                        // ChangeCharactor에게 로비 데이터 변경 알림
+                        ChangeCharactor changeCharactor = FindObjectOfType<ChangeCharactor>();
+                        if (changeCharactor != null)
+                        {
+                            changeCharactor.OnLobbyDataUpdated();
+                        }
                         
                         if (isMemberChanged)
                         {
                             Debug.Log($"🔄 로비 멤버 수 변경: {lobbyInfo.current_players}/{lobbyInfo.max_players}");
-                            UpdateLobbyMembersInfo();
-                            UpdateCharacterInfo();
                             
                             // 전원 입장 완료 시 게임 데이터 동기화
                             if (lobbyInfo.current_players == lobbyInfo.max_players && !DataManager.Instance.isMulti)

@@ -2,8 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Lobby screen state driven purely by local UI toggles. isHost is never set here, so StartGame
-/// only ever takes the guest branch unless something else assigns it.
+/// Lobby screen state driven purely by local UI toggles. Generating a code sets up the host layout
+/// and makes this player the host; joining with a code sets up the guest layout.
 /// </summary>
 public class MultiplayerLobbyUI : MonoBehaviour
 {
@@ -50,6 +50,8 @@ public class MultiplayerLobbyUI : MonoBehaviour
         startGameButton.onClick.AddListener(StartGame);
         switchCharacterButton.onClick.AddListener(SwitchHostCharacter);
         kickGuestButton.onClick.AddListener(KickGuest);
+        generateCodeButton.onClick.AddListener(() => { isHost = true; SetupHostUI(); });
+        joinWithCodeButton.onClick.AddListener(SetupGuestUI);
     }
     
     /// <summary>

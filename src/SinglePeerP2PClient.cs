@@ -72,8 +72,6 @@ public class SinglePeerP2PClient : TCPClient
             using (var stream = peerClient.GetStream())
             using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
             {
-                // ReadLine returns null at end of stream while Connected can still read true, so a
-                // closed peer can leave this loop spinning.
                 while (peerClient.Connected)
                 {
                     string message = reader.ReadLine();
@@ -82,6 +80,11 @@ public class SinglePeerP2PClient : TCPClient
                         // Messages run only on this worker thread; Unity objects cannot be touched
                         // from here.
                         UnityEngine.Debug.Log($"Received P2P message: {message}");
+                    }
+                    else
+                    {
+                        UnityEngine.Debug.Log("Peer closed the connection.");
+                        break;
                     }
                 }
             }

@@ -77,7 +77,7 @@ public class TCPClient
             stream = client.GetStream();
             reader = new StreamReader(stream, Encoding.UTF8);
             // AutoFlush를 true로 설정해 버퍼 문제 해결
-            writer = new StreamWriter(stream, Encoding.UTF8) { AutoFlush = true };
+            writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true };
 
             Debug.Log($"Connected to server at {serverAddress}:{port}!");
 
@@ -120,12 +120,15 @@ public class TCPClient
         {
             try
             {
-                // A null from ReadLine means the server closed the stream, yet the loop keeps
-                // polling while Connected stays true.
                 string message = reader.ReadLine();
                 if (message != null)
                 {
                     Debug.Log($"Received from server: {message}");
+                }
+                else
+                {
+                    Debug.Log("Server closed the connection.");
+                    break;
                 }
             }
             catch (Exception e)

@@ -52,10 +52,13 @@ public class LobbyTests : GameTest, IClassFixture<LobbyServerFixture>
         Assert.True(Until(() => Lobby.CurrentLobbyID != null && Logged("WebSocket 연결 성공")));
         string id = Lobby.CurrentLobbyID;
         Assert.True(Lobby.IsHost);
+        Do("click SunButton");
+        Assert.True(Until(() => Logged("캐릭터 선택 업데이트 성공")));
 
+        // 게스트는 호스트가 고른 뒤에 고른다
         Call(HttpMethod.Post, $"/lobby/{id}/join/{Other}");
-        Call(HttpMethod.Put, $"/lobby/{id}/players/{Other}/character", "{\"character_type\":1}");
         Assert.True(Until(() => Logged("호스트 게임 데이터 전송 완료")));
+        Call(HttpMethod.Put, $"/lobby/{id}/players/{Other}/character", "{\"character_type\":1}");
         var otherProgress = new PlayerData { maxStage = 4 };
         otherProgress.isStageClear[3] = true;
         Call(HttpMethod.Post, $"/lobby/{id}/game-data/{Other}", JsonUtility.ToJson(otherProgress));
@@ -63,9 +66,8 @@ public class LobbyTests : GameTest, IClassFixture<LobbyServerFixture>
         Assert.Equal(4, DataManager.Instance.GetMaxStage());
         Assert.True(DataManager.Instance.GetIsStageClear(3));
 
-        Do("click SunButton");
-        Assert.True(Until(() => Lobby.HostCharacter == 0 && Find<Transform>("LobbyStartButton").gameObject.activeSelf));
-        Assert.Equal(1, Lobby.GuestCharacter);
+        Assert.True(Until(() => Lobby.GuestCharacter == 1 && Find<Transform>("LobbyStartButton").gameObject.activeSelf));
+        Assert.Equal(0, Lobby.HostCharacter);
         Assert.Equal("frame0_host", Find<UnityEngine.UI.Button>("SunButton").image.sprite.name);
 
         Do("click LobbyStartButton");
@@ -99,6 +101,7 @@ public class LobbyTests : GameTest, IClassFixture<LobbyServerFixture>
         Call(HttpMethod.Delete, $"/lobby/{id}/leave/{Other}");
         Assert.True(Until(() => Lobby.CurrentLobbyID == null && !GameStateManager.Instance.IsGameActive));
         Assert.False(DataManager.Instance.isMulti);
+        Assert.Contains("player is in no lobby", Call(HttpMethod.Get, $"/players/{Me}/lobby"));
     }
 
     [Fact]
@@ -113,13 +116,20 @@ public class LobbyTests : GameTest, IClassFixture<LobbyServerFixture>
     }
 
     [Fact]
-    public void ALobbyFoundAtStartIsResumed()
+    public void ALobbyFoundAtStartIsResumedSyncsWithTheNewGuestAndStarts()
     {
         string id = "109775240000000888";
         Call(HttpMethod.Post, $"/lobby/{id}/create/{Me}", "{\"lobby_name\":\"L\",\"max_players\":2}");
         Start("LobbyScene");
-        Assert.True(Until(() => Lobby.CurrentLobbyID == id));
+        Assert.True(Until(() => Lobby.CurrentLobbyID == id && Logged("WebSocket 연결 성공")));
         Assert.True(Lobby.IsHost);
+
+        Call(HttpMethod.Post, $"/lobby/{id}/join/{Other}");
+        Assert.True(Until(() => Logged("호스트 게임 데이터 전송 완료")));
+        Call(HttpMethod.Post, $"/lobby/{id}/game-data/{Other}", JsonUtility.ToJson(new PlayerData { maxStage = 2 }));
+        Assert.True(Until(() => DataManager.Instance.isMulti));
+        Lobby.StartGame();
+        Assert.True(Until(() => GameStateManager.Instance.IsGameActive));
         Engine.Reset();
         Assert.True(Until(() => !Call(HttpMethod.Get, $"/lobby/{id}").Contains(Me), 5f));
     }
@@ -136,18 +146,31 @@ public class LobbyTests : GameTest, IClassFixture<LobbyServerFixture>
             Do("type LobbyIdInput 1");
             Do("click JoinLobbyButton");
             Assert.True(Logged("Steamworks 초기화 실패"));
-            Do("click FriendsButton");
+            SteamFriendService.Instance.OpenFriendsOverlay();
             Assert.True(Logged("Steam이 초기화되지 않음"));
         }
         finally { Environment.SetEnvironmentVariable("STEAM_RUNNING", null); }
     }
 
     [Fact]
-    public void LobbyPanelKicksAGuestAndStartWaitsForReady()
+    public void LobbyPanelSetsUpTheGuestAndTheHostAndStartsOnlyAsAReadyHost()
     {
         Start("LobbyScene");
         Do("click JoinWithCodeButton");
-        Assert.True(Find<Transform>("KickGuestButton").gameObject.activeSelf);
+        Assert.False(Find<Transform>("SwitchCharacterButton").gameObject.activeSelf);
+        Do("click ReadyButton");
+        Assert.True(Find<UnityEngine.UI.Button>("StartGameButton").interactable);
+        Do("click StartGameButton");
+        Assert.True(Logged("Guest cannot start the game."));
+
+        Do("click GenerateCodeButton");
+        Assert.False(Find<Transform>("ReadyButton").gameObject.activeSelf);
+        Do("click StartGameButton");
+        Assert.True(Logged("Starting multiplayer game in host mode."));
+        Do("click SwitchCharacterButton");
+        Assert.Equal("Moon", Find<UnityEngine.UI.Image>("HostCharacterImage").sprite.name);
+        Do("click GuestJoinedButton");
+        Assert.True(Find<Transform>("GuestCharacterImage").gameObject.activeSelf);
         Do("click KickGuestButton");
         Assert.False(Find<Transform>("GuestCharacterImage").gameObject.activeSelf);
         Assert.False(Find<UnityEngine.UI.Button>("StartGameButton").interactable);
@@ -179,7 +202,8 @@ public class LobbyTests : GameTest, IClassFixture<LobbyServerFixture>
     public void FriendsAreListedWithTheirStatesAndTheOverlayOpens()
     {
         Start("LobbyScene");
-        Do("click FriendsButton");
+        foreach (var friend in SteamFriendService.Instance.GetFriendList()) SteamFriendService.Instance.GetFriendStatus(friend);
+        SteamFriendService.Instance.OpenFriendsOverlay();
         Assert.True(Logged("Steam 친구 수: 3"));
         Assert.True(Logged("Lune"));
         Assert.True(Logged("[steam] overlay opens Friends"));

@@ -71,23 +71,28 @@ public class NetworkTests : GameTest, IClassFixture<LobbyServerFixture>
         socket.SendMessage("hello").Wait();
         Assert.True(Logged("WebSocket 메시지 전송: hello"));
         socket.Close().Wait();
+        Engine.RunFrames(3);
         Assert.True(disconnected);
+        Assert.False(Logged("WebSocket 종료 오류"));
         Assert.False(socket.IsOpen);
     }
 
     [Fact]
-    public void TcpClientSendsLinesToTheConfiguredPortAndLogsReplies()
+    public void TcpClientSendsLinesToTheConfiguredPortLogsRepliesAndNoticesTheServerClosing()
     {
         var server = new TcpListener(IPAddress.Loopback, EnvPort("TCP_PORT"));
         server.Start();
+        string first = null;
         var echo = new Thread(() =>
         {
+            // A line server reads the bytes as they come, a byte-order mark included; it hangs up after "two".
             using (var peer = server.AcceptTcpClient())
             {
-                var reader = new StreamReader(peer.GetStream());
+                var reader = new StreamReader(peer.GetStream(), new UTF8Encoding(false), false);
                 var writer = new StreamWriter(peer.GetStream()) { AutoFlush = true };
-                string line;
-                while ((line = reader.ReadLine()) != null) writer.WriteLine("echo " + line);
+                first = reader.ReadLine();
+                while (reader.ReadLine() != "two") { }
+                writer.WriteLine("echo two");
             }
         }) { IsBackground = true };
         echo.Start();
@@ -98,6 +103,8 @@ public class NetworkTests : GameTest, IClassFixture<LobbyServerFixture>
             client.SendMessageToServer("one");
             client.SendMessageToServer("two");
             Assert.True(Until(() => Logged("Received from server: echo two")));
+            Assert.Equal("one", first);
+            Assert.True(Until(() => Logged("Server closed the connection.")));
             client.Disconnect();
             client.SendMessageToServer("three");
             Assert.True(Logged("Not connected to the server."));
@@ -147,8 +154,9 @@ public class NetworkTests : GameTest, IClassFixture<LobbyServerFixture>
         Assert.True(Until(() => Logged("Received P2P message: third")));
         Assert.True(Logged("Received P2P message: second"));
         Assert.False(Logged("Failed to send P2P message"));
-        host.StopListening();
         guest.StopListening();
+        Assert.True(Until(() => Logged("Peer closed the connection.")));
+        host.StopListening();
     }
 
     [Fact]

@@ -44,8 +44,13 @@ app.MapDelete("/lobby/{id}/leave/{steamId}", (string id, string steamId) =>
         if (!store.Lobbies.TryGetValue(id, out var lobby) || lobby.Find(steamId) == null) return Results.NotFound(Fail("not in lobby"));
         lobby.players.RemoveAll(p => p.steam_id == steamId);
         lobby.current_players = lobby.players.Count;
-        if (lobby.status == 1) store.Send(lobby, new { type = "game_interrupted", steam_id = steamId, game_data = "partner left the game" });
-        if (lobby.players.Count == 0) store.Lobbies.Remove(id);
+        // Leaving a started game ends the lobby for everyone, as the message tells them.
+        if (lobby.status == 1)
+        {
+            store.Send(lobby, new { type = "game_interrupted", steam_id = steamId, game_data = "partner left the game" });
+            store.Lobbies.Remove(id);
+        }
+        else if (lobby.players.Count == 0) store.Lobbies.Remove(id);
         else if (lobby.creator_steam_id == steamId) { lobby.creator_steam_id = lobby.players[0].steam_id; lobby.players[0].is_host = true; }
         lobby.status = 0;
         return Results.Json(new { success = true, data = "left", message = "" });
@@ -131,9 +136,13 @@ app.Map("/lobby/{id}/ws/{steamId}", async (HttpContext ctx, string id, string st
     try
     {
         while (socket.State == WebSocketState.Open)
-            if ((await socket.ReceiveAsync(buffer, CancellationToken.None)).MessageType == WebSocketMessageType.Close) break;
+            if ((await socket.ReceiveAsync(buffer, CancellationToken.None)).MessageType == WebSocketMessageType.Close)
+            {
+                await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
+                break;
+            }
     }
-    catch (WebSocketException) { }
+    catch (Exception) { }
     lock (store) store.Sockets.Remove((id, steamId));
 });
 
@@ -150,12 +159,16 @@ class LobbyStore
     public PlayerInfo Player(string id, string steamId, out Lobby lobby) =>
         Lobbies.TryGetValue(id, out lobby) ? lobby.Find(steamId) : null;
 
-    /// <summary>Sends a message to every member of the lobby with its socket open, but the one excepted.</summary>
+    /// <summary>Sends a message to every member of the lobby with its socket open, but the one excepted;
+    /// a member whose socket is closing misses it.</summary>
     public void Send(Lobby lobby, object message, string except = null)
     {
         var bytes = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(message));
         foreach (var key in Sockets.Keys.Where(k => k.Item1 == lobby.lobby_id && k.Item2 != except).ToList())
-            Sockets[key].SendAsync(bytes, WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+        {
+            try { Sockets[key].SendAsync(bytes, WebSocketMessageType.Text, true, CancellationToken.None).Wait(); }
+            catch (AggregateException) { }
+        }
     }
 }
 
