@@ -62,5 +62,5 @@ public abstract class GameTest : IDisposable
     protected static T Find<T>(string name = null) where T : Component =>
         UnityEngine.Object.FindObjectsByType<T>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(c => name == null || c.name == name);
 
-    protected static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+    protected static string Scene => Engine.ActiveScene;
 }

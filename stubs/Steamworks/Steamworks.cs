@@ -11,7 +11,7 @@ using UnityEngine;
 
 namespace Steamworks
 {
-    public struct CSteamID : IEquatable<CSteamID>
+    public struct CSteamID
     {
         public ulong m_SteamID;
         public CSteamID(ulong id) { m_SteamID = id; }
@@ -19,7 +19,6 @@ namespace Steamworks
         public bool IsValid() => m_SteamID != 0;
         public static bool operator ==(CSteamID a, CSteamID b) => a.m_SteamID == b.m_SteamID;
         public static bool operator !=(CSteamID a, CSteamID b) => !(a == b);
-        public bool Equals(CSteamID o) => this == o;
         public override bool Equals(object o) => o is CSteamID c && this == c;
         public override int GetHashCode() => m_SteamID.GetHashCode();
         public override string ToString() => m_SteamID.ToString();
@@ -27,18 +26,18 @@ namespace Steamworks
     public struct SteamAPICall_t { public ulong m_SteamAPICall; public SteamAPICall_t(ulong v) { m_SteamAPICall = v; } }
     public struct AppId_t { public uint m_AppId; public AppId_t(uint v) { m_AppId = v; } public override string ToString() => m_AppId.ToString(); }
 
-    public enum EResult { k_EResultOK = 1, k_EResultFail = 2, k_EResultNoConnection = 3 }
-    public enum ELobbyType { k_ELobbyTypePrivate = 0, k_ELobbyTypeFriendsOnly = 1, k_ELobbyTypePublic = 2, k_ELobbyTypeInvisible = 3 }
-    public enum EChatRoomEnterResponse { k_EChatRoomEnterResponseSuccess = 1, k_EChatRoomEnterResponseDoesntExist = 2, k_EChatRoomEnterResponseError = 5 }
+    public enum EResult { k_EResultOK = 1 }
+    public enum ELobbyType { k_ELobbyTypePublic = 2 }
+    public enum EChatRoomEnterResponse { k_EChatRoomEnterResponseSuccess = 1, k_EChatRoomEnterResponseDoesntExist = 2 }
     public enum EChatMemberStateChange { k_EChatMemberStateChangeEntered = 1, k_EChatMemberStateChangeLeft = 2, k_EChatMemberStateChangeDisconnected = 4, k_EChatMemberStateChangeKicked = 8, k_EChatMemberStateChangeBanned = 16 }
-    [Flags] public enum EFriendFlags { k_EFriendFlagNone = 0, k_EFriendFlagImmediate = 4, k_EFriendFlagAll = 0xFFFF }
+    public enum EFriendFlags { k_EFriendFlagImmediate = 4 }
     public enum EPersonaState { k_EPersonaStateOffline = 0, k_EPersonaStateOnline = 1, k_EPersonaStateBusy = 2, k_EPersonaStateAway = 3, k_EPersonaStateSnooze = 4, k_EPersonaStateLookingToTrade = 5, k_EPersonaStateLookingToPlay = 6 }
 
     public struct LobbyCreated_t { public EResult m_eResult; public ulong m_ulSteamIDLobby; }
-    public struct LobbyEnter_t { public ulong m_ulSteamIDLobby; public uint m_rgfChatPermissions; public bool m_bLocked; public uint m_EChatRoomEnterResponse; }
+    public struct LobbyEnter_t { public ulong m_ulSteamIDLobby; public uint m_EChatRoomEnterResponse; }
     public struct LobbyDataUpdate_t { public ulong m_ulSteamIDLobby; public ulong m_ulSteamIDMember; public byte m_bSuccess; }
-    public struct LobbyChatUpdate_t { public ulong m_ulSteamIDLobby; public ulong m_ulSteamIDUserChanged; public ulong m_ulSteamIDMakingChange; public uint m_rgfChatMemberStateChange; }
-    public struct UserStatsReceived_t { public ulong m_nGameID; public EResult m_eResult; public CSteamID m_steamIDUser; }
+    public struct LobbyChatUpdate_t { public ulong m_ulSteamIDLobby; public ulong m_ulSteamIDUserChanged; public uint m_rgfChatMemberStateChange; }
+    public struct UserStatsReceived_t { public ulong m_nGameID; public EResult m_eResult; }
 
     /// <summary>The stand-in client: settings, queued results and the data file.</summary>
     public static class SteamClient
@@ -160,7 +159,7 @@ namespace Steamworks
 
         public static bool RequestCurrentStats()
         {
-            SteamClient.Post(new UserStatsReceived_t { m_nGameID = SteamClient.AppId, m_eResult = EResult.k_EResultOK, m_steamIDUser = SteamUser.GetSteamID() });
+            SteamClient.Post(new UserStatsReceived_t { m_nGameID = SteamClient.AppId, m_eResult = EResult.k_EResultOK });
             return true;
         }
         public static bool GetAchievement(string id, out bool achieved) { achieved = Unlocked.ContainsKey(id); return Known(id); }

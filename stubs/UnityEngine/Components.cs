@@ -13,7 +13,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         Material mat;
         public Material material { get => mat ?? (mat = new Material()); set => mat = value; }
     }
@@ -24,13 +23,11 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
     }
 
     public class Collider2D : Behaviour
     {
         public Vector2 offset;
-        public bool isTrigger;
         internal virtual bool Overlaps(Vector2 p, float r) => false;
     }
     public class BoxCollider2D : Collider2D
@@ -45,46 +42,30 @@ namespace UnityEngine
             return dx * dx + dy * dy <= r * r;
         }
     }
-    public class CircleCollider2D : Collider2D
-    {
-        public float radius = 0.5f;
-        internal override bool Overlaps(Vector2 p, float r) =>
-            Vector2.Distance(p, (Vector2)transform.position + offset) <= radius * Math.Abs(transform.lossyScale.x) + r;
-    }
 
     public static class Physics2D
     {
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
         static IEnumerable<Collider2D> Hits(Vector2 p, float r, int mask) =>
             Engine.Find<Collider2D>(false).Where(c => c.enabled && (mask & (1 << c.gameObject.layer)) != 0 && c.Overlaps(p, r));
-        public static Collider2D OverlapPoint(Vector2 point) => OverlapPoint(point, DefaultRaycastLayers);
         public static Collider2D OverlapPoint(Vector2 point, int layerMask) => Hits(point, 0, layerMask).LastOrDefault();
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) => OverlapCircleAll(point, radius, DefaultRaycastLayers);
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask) => Hits(point, radius, layerMask).ToArray();
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
     public class Camera : Behaviour
     {
         public bool orthographic = true;
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f, farClipPlane = 1000f;
         public Rect rect = new Rect(0, 0, 1, 1);
         public RenderTexture targetTexture;
-        public Color backgroundColor = Color.black;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public int cullingMask = -1;
-        public float depth;
         float? aspectSet;
 
         public static Camera main => Engine.Find<Camera>(false).FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
         public int pixelWidth => (int)((targetTexture != null ? targetTexture.width : Screen.width) * rect.width);
         public int pixelHeight => (int)((targetTexture != null ? targetTexture.height : Screen.height) * rect.height);
-        public Rect pixelRect => new Rect(rect.x * Screen.width, rect.y * Screen.height, pixelWidth, pixelHeight);
         public float aspect { get => aspectSet ?? (pixelHeight == 0 ? 1 : (float)pixelWidth / pixelHeight); set => aspectSet = value; }
-        public void ResetAspect() => aspectSet = null;
 
         float HalfHeight(float dist) => orthographic ? orthographicSize : dist * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2);
         public Vector3 ScreenToWorldPoint(Vector3 s)
@@ -99,24 +80,16 @@ namespace UnityEngine
             float hh = HalfHeight(l.z), hw = hh * aspect;
             return new Vector3((l.x / hw + 1) / 2 * pixelWidth, (l.y / hh + 1) / 2 * pixelHeight, l.z);
         }
-        public void Render() { }
     }
 
-    public class AudioListener : Behaviour { }
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
         public float volume = 1f;
-        public float pitch = 1f;
-        public bool loop, mute, playOnAwake = true;
         public bool isPlaying { get; private set; }
-        public float time { get; set; }
         public void Play() { isPlaying = clip != null; Engine.Print($"[speaker] {gameObject.name} plays {clip?.name ?? "nothing"} (volume {volume:0.##})"); }
         public void PlayOneShot(AudioClip c) => Engine.Print($"[speaker] {gameObject.name} plays {c?.name ?? "nothing"} once (volume {volume:0.##})");
-        public void PlayOneShot(AudioClip c, float scale) => PlayOneShot(c);
         public void Stop() { if (isPlaying) Engine.Print($"[speaker] {gameObject.name} stops {clip?.name}"); isPlaying = false; }
-        public void Pause() => isPlaying = false;
-        public void UnPause() => isPlaying = clip != null;
     }
 
     public class AnimationClip : Object
@@ -130,7 +103,6 @@ namespace UnityEngine
         public Keyframe[] keys;
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
         public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
-        public static AnimationCurve Linear(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
         public float Evaluate(float t)
         {
             if (keys == null || keys.Length == 0) return 0;
@@ -149,21 +121,15 @@ namespace UnityEngine
     {
         internal string state;
         public float normalizedTime { get; internal set; }
-        public float length => 1f;
         public bool IsName(string name) => state == name;
-        public int shortNameHash => Animator.StringToHash(state ?? "");
     }
-    public class RuntimeAnimatorController : Object { }
     public class Animator : Behaviour
     {
         readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
-        readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         readonly List<int> triggers = new List<int>();
         static readonly Dictionary<int, string> names = new Dictionary<int, string>();
         string state = "Idle";
         float stateTime;
-        public RuntimeAnimatorController runtimeAnimatorController;
-        public float speed = 1f;
 
         public static int StringToHash(string name)
         {
@@ -171,34 +137,18 @@ namespace UnityEngine
         }
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void SetTrigger(int id) { triggers.Add(id); state = names.TryGetValue(id, out var n) ? n : state; stateTime = Time.time; }
-        public void ResetTrigger(string name) => triggers.Remove(StringToHash(name));
         public void ResetTrigger(int id) => triggers.Remove(id);
         public void SetBool(string name, bool v) => bools[StringToHash(name)] = v;
         public void SetBool(int id, bool v) => bools[id] = v;
         public bool GetBool(string name) => bools.TryGetValue(StringToHash(name), out var v) && v;
-        public bool GetBool(int id) => bools.TryGetValue(id, out var v) && v;
-        public void SetFloat(string name, float v) => floats[StringToHash(name)] = v;
-        public float GetFloat(string name) => floats.TryGetValue(StringToHash(name), out var v) ? v : 0;
-        public void SetInteger(string name, int v) => floats[StringToHash(name)] = v;
-        public void Play(string stateName) { state = stateName; stateTime = Time.time; }
-        public void Play(string stateName, int layer, float normalizedTime) => Play(stateName);
-        public void Rebind() { bools.Clear(); floats.Clear(); triggers.Clear(); state = "Idle"; stateTime = Time.time; }
+        public void Rebind() { bools.Clear(); triggers.Clear(); state = "Idle"; stateTime = Time.time; }
         public void Update(float dt) { }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) =>
             new AnimatorStateInfo { state = state, normalizedTime = (Time.time - stateTime) / 1f };
     }
     public abstract class StateMachineBehaviour : ScriptableObject
     {
-        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-    }
-
-    public class ParticleSystem : Component
-    {
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
     }
 
     public static class JsonUtility
@@ -236,20 +186,12 @@ namespace UnityEngine
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             ObjectCreationHandling = ObjectCreationHandling.Replace,
         };
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint)
-        {
-            if (obj == null) return "";
-            var s = new JsonSerializerSettings { ContractResolver = settings.ContractResolver, ReferenceLoopHandling = ReferenceLoopHandling.Ignore, Formatting = prettyPrint ? Formatting.Indented : Formatting.None };
-            return JsonConvert.SerializeObject(obj, s);
-        }
+        public static string ToJson(object obj) => obj == null ? "" : JsonConvert.SerializeObject(obj, settings);
         public static T FromJson<T>(string json)
         {
             if (string.IsNullOrEmpty(json)) return default;
             try { return JsonConvert.DeserializeObject<T>(json, settings); }
             catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
         }
-        public static object FromJson(string json, Type t) => JsonConvert.DeserializeObject(json, t, settings);
-        public static void FromJsonOverwrite(string json, object target) => JsonConvert.PopulateObject(json, target, settings);
     }
 }

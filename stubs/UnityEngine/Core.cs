@@ -12,19 +12,11 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
     [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float h) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class RequireComponent : Attribute { public Type m_Type0; public RequireComponent(Type t) { m_Type0 = t; } }
-    [AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponent : Attribute { }
-    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad, AfterAssembliesLoaded, BeforeSplashScreen, SubsystemRegistration }
+    public enum RuntimeInitializeLoadType { SubsystemRegistration }
     [AttributeUsage(AttributeTargets.Method)]
-    public class RuntimeInitializeOnLoadMethodAttribute : Attribute
-    {
-        public RuntimeInitializeLoadType loadType;
-        public RuntimeInitializeOnLoadMethodAttribute() { }
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType t) { loadType = t; }
-    }
+    public class RuntimeInitializeOnLoadMethodAttribute : Attribute { public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType t) { } }
 
     public static class Debug
     {
@@ -32,9 +24,6 @@ namespace UnityEngine
         public static void LogWarning(object message) => Engine.Print("[warning] " + message);
         public static void LogError(object message) => Engine.Print("[error] " + message);
         public static void LogException(Exception e) => Engine.Print("[exception] " + e);
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogError(object message, Object context) => LogError(message);
     }
 
     public static class Time
@@ -43,74 +32,47 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float fixedDeltaTime => Engine.FrameTime;
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         internal static void Advance(float dt)
         {
             frameCount++;
             unscaledDeltaTime = dt; unscaledTime += dt;
-            deltaTime = dt * timeScale; time += deltaTime;
+            deltaTime = dt; time += deltaTime;
         }
-        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0; frameCount = 0; timeScale = 1; }
+        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0; frameCount = 0; }
     }
 
     public enum KeyCode
     {
-        None, Backspace, Tab, Return, Escape, Space, Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow, DownArrow, RightArrow, LeftArrow, LeftShift, RightShift, LeftControl, RightControl, Mouse0, Mouse1, Mouse2
+        Tab, Escape, Space, A, C, D, E, F, Q, R, S, W, UpArrow, DownArrow, RightArrow, LeftArrow
     }
 
     public static class Input
     {
         static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), held = new HashSet<KeyCode>();
-        static readonly HashSet<int> mouseDown = new HashSet<int>(), mouseHeld = new HashSet<int>();
+        static readonly HashSet<int> mouseDown = new HashSet<int>();
         static float scroll;
         public static Vector3 mousePosition { get; set; }
 
         public static bool GetKeyDown(KeyCode k) => down.Contains(k);
         public static bool GetKey(KeyCode k) => held.Contains(k);
-        public static bool GetKeyUp(KeyCode k) => false;
         public static bool GetMouseButtonDown(int b) => mouseDown.Contains(b);
-        public static bool GetMouseButton(int b) => mouseHeld.Contains(b);
-        public static bool GetMouseButtonUp(int b) => false;
-        public static bool anyKeyDown => down.Count > 0 || mouseDown.Count > 0;
-        public static float GetAxis(string axis)
-        {
-            switch (axis)
-            {
-                case "Mouse ScrollWheel": return scroll;
-                case "Horizontal": return (held.Contains(KeyCode.D) || held.Contains(KeyCode.RightArrow) ? 1 : 0) - (held.Contains(KeyCode.A) || held.Contains(KeyCode.LeftArrow) ? 1 : 0);
-                case "Vertical": return (held.Contains(KeyCode.W) || held.Contains(KeyCode.UpArrow) ? 1 : 0) - (held.Contains(KeyCode.S) || held.Contains(KeyCode.DownArrow) ? 1 : 0);
-                default: return 0;
-            }
-        }
-        public static float GetAxisRaw(string axis) => GetAxis(axis);
+        public static float GetAxis(string axis) => axis == "Mouse ScrollWheel" ? scroll : 0;
 
         // host part: what is pressed for the next frame
         public static void PressKey(KeyCode k) { down.Add(k); held.Add(k); }
         public static void HoldKey(KeyCode k, bool on) { if (on) held.Add(k); else held.Remove(k); }
-        public static void PressMouse(int b) { mouseDown.Add(b); mouseHeld.Add(b); }
+        public static void PressMouse(int b) => mouseDown.Add(b);
         public static void Scroll(float amount) => scroll = amount;
-        internal static void EndFrame() { foreach (var k in down) held.Remove(k); down.Clear(); foreach (var b in mouseDown) mouseHeld.Remove(b); mouseDown.Clear(); scroll = 0; }
-        internal static void Clear() { down.Clear(); held.Clear(); mouseDown.Clear(); mouseHeld.Clear(); scroll = 0; }
+        internal static void EndFrame() { foreach (var k in down) held.Remove(k); down.Clear(); mouseDown.Clear(); scroll = 0; }
+        internal static void Clear() { down.Clear(); held.Clear(); mouseDown.Clear(); scroll = 0; }
     }
-
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
-    public struct Resolution { public int width, height; public int refreshRate; public override string ToString() => $"{width} x {height}"; }
 
     public static class Screen
     {
         public static int width { get; internal set; } = 1920;
         public static int height { get; internal set; } = 1080;
-        public static bool fullScreen { get; set; }
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
-        public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720 }, new Resolution { width = 1920, height = 1080 }, new Resolution { width = 2560, height = 1440 } };
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; Engine.Print($"[screen] {w}x{h}{(full ? " fullscreen" : "")}"); }
-        public static void SetResolution(int w, int h, FullScreenMode mode) { fullScreenMode = mode; SetResolution(w, h, mode != FullScreenMode.Windowed); }
+        public static void SetResolution(int w, int h, bool full) { width = w; height = h; Engine.Print($"[screen] {w}x{h}{(full ? " fullscreen" : "")}"); }
     }
 
     public static class Application
@@ -128,12 +90,7 @@ namespace UnityEngine
             set => dataPath = value;
         }
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static string version => "1.0";
-        public static int targetFrameRate { get; set; }
-        public static bool runInBackground { get; set; }
         public static void Quit() { Engine.Print("[application] quit"); Engine.QuitRequested = true; }
-        public static void OpenURL(string url) => Engine.Print("[application] open " + url);
     }
 
     public static class PlayerPrefs
@@ -146,13 +103,7 @@ namespace UnityEngine
         public static void Reload() => values = null;
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static int GetInt(string key, int def = 0) => Values.TryGetValue(key, out var v) && int.TryParse(v, out var i) ? i : def;
-        public static float GetFloat(string key, float def = 0) => Values.TryGetValue(key, out var v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var f) ? f : def;
-        public static string GetString(string key, string def = "") => Values.TryGetValue(key, out var v) ? v : def;
         public static void SetInt(string key, int v) => Values[key] = v.ToString();
-        public static void SetFloat(string key, float v) => Values[key] = v.ToString(System.Globalization.CultureInfo.InvariantCulture);
-        public static void SetString(string key, string v) => Values[key] = v;
-        public static void DeleteKey(string key) => Values.Remove(key);
-        public static void DeleteAll() => Values.Clear();
         public static void Save() => File.WriteAllText(file, Newtonsoft.Json.JsonConvert.SerializeObject(Values));
     }
 
@@ -165,36 +116,28 @@ namespace UnityEngine
     }
     public class Texture : Object { public virtual int width { get; set; } = 1; public virtual int height { get; set; } = 1; }
     public class Texture2D : Texture { public Texture2D(int w, int h) { width = w; height = h; } }
-    public enum RenderTextureFormat { ARGB32, Default, DefaultHDR }
     public class RenderTexture : Texture
     {
         public RenderTexture(int w, int h, int depth) { width = w; height = h; }
-        public RenderTexture(int w, int h, int depth, RenderTextureFormat f) : this(w, h, depth) { }
-        public bool IsCreated() => created;
-        bool created;
-        public bool Create() => created = true;
-        public void Release() => created = false;
+        public void Release() { }
     }
     public class Sprite : Object
     {
-        public Texture2D texture { get; internal set; } = new Texture2D(1, 1);
-        public Rect rect => new Rect(0, 0, texture.width, texture.height);
         /// <summary>A blank sprite, as the host gives unwired image fields.</summary>
         public static Sprite Blank(string name) => new Sprite { name = name };
     }
     public class AudioClip : Object
     {
-        public float length { get; set; } = 1f;
         public static AudioClip Blank(string name) => new AudioClip { name = name };
     }
 
     public static class Resources
     {
         static string root;
-        /// <summary>The Resources folder: UNITY_RESOURCES_PATH, else "Resources" beside the program.</summary>
+        /// <summary>The Resources folder: "Resources" beside the program.</summary>
         public static string Root
         {
-            get => root ?? Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH") ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
+            get => root ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
             set => root = value;
         }
         static readonly string[] images = { ".png", ".jpg", ".jpeg", ".psd" };

@@ -21,7 +21,7 @@ namespace UnityEngine
         static int building;
         internal static bool buildingPrefab;
 
-        internal class PendingInvoke { public MonoBehaviour target; public string method; public float at; public float repeat; }
+        internal class PendingInvoke { public MonoBehaviour target; public string method; public float at; }
 
         /// <summary>Every line the game printed (log and speaker), for tests and the host.</summary>
         public static readonly List<string> Output = new List<string>();
@@ -96,7 +96,7 @@ namespace UnityEngine
             foreach (var i in invokes.ToArray())
             {
                 if (i.at > Time.time + 1e-4f || !invokes.Contains(i)) continue;
-                if (i.repeat > 0) i.at += i.repeat; else invokes.Remove(i);
+                invokes.Remove(i);
                 if (i.target && i.target.isActiveAndEnabled) Invoke(i.target, i.method);
             }
             foreach (var b in live) if (Runs(b) && b.started) Call(b, "LateUpdate");

@@ -12,28 +12,21 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; }
         public Scene(string name) { this.name = name; }
-        public bool IsValid() => name != null;
     }
-    public enum LoadSceneMode { Single, Additive }
     public static class SceneManager
     {
         public static void LoadScene(string name) => Engine.RequestScene(name);
-        public static void LoadScene(string name, LoadSceneMode mode) => Engine.RequestScene(name);
-        public static AsyncOperation LoadSceneAsync(string name) { Engine.RequestScene(name); return new AsyncOperation(); }
-        public static Scene GetActiveScene() => new Scene(Engine.ActiveScene);
     }
 }
 
 namespace UnityEngine.Networking
 {
-    public class UploadHandler : IDisposable { internal byte[] bytes; public byte[] data => bytes; public void Dispose() { } }
+    public class UploadHandler { internal byte[] bytes; }
     public class UploadHandlerRaw : UploadHandler { public UploadHandlerRaw(byte[] data) { bytes = data; } }
-    public class DownloadHandler : IDisposable
+    public class DownloadHandler
     {
         internal byte[] bytes = new byte[0];
         public string text => Encoding.UTF8.GetString(bytes);
-        public byte[] data => bytes;
-        public void Dispose() { }
     }
     public class DownloadHandlerBuffer : DownloadHandler { }
     public class UnityWebRequestAsyncOperation : AsyncOperation
@@ -44,17 +37,15 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
         static readonly HttpClient http = new HttpClient();
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
         public string url { get; set; }
         public string method { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; }
-        public int timeout { get; set; }
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public bool isDone { get; private set; }
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
@@ -79,11 +70,10 @@ namespace UnityEngine.Networking
                 foreach (var h in headers) if (h.Key != "Content-Type") req.Headers.TryAddWithoutValidation(h.Key, h.Value);
                 using (var resp = await http.SendAsync(req).ConfigureAwait(false))
                 {
-                    responseCode = (long)resp.StatusCode;
                     var body = await resp.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
                     if (downloadHandler != null) downloadHandler.bytes = body;
                     if (resp.IsSuccessStatusCode) result = Result.Success;
-                    else { result = Result.ProtocolError; error = $"HTTP/1.1 {responseCode} {resp.ReasonPhrase}"; }
+                    else { result = Result.ProtocolError; error = $"HTTP/1.1 {(int)resp.StatusCode} {resp.ReasonPhrase}"; }
                 }
             }
             catch (Exception e)

@@ -13,10 +13,7 @@ namespace UnityEngine
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
-        public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
         public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);
-        public Vector2 offsetMin { get; set; }
-        public Vector2 offsetMax { get; set; }
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
             if (axis == Axis.Horizontal) sizeDelta = new Vector2(size, sizeDelta.y); else sizeDelta = new Vector2(sizeDelta.x, size);
@@ -33,21 +30,9 @@ namespace UnityEngine
             localPoint = new Vector2(l.x, l.y);
             return true;
         }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam = null)
-        {
-            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var l);
-            return rect.rect.Contains(l);
-        }
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public class Canvas : Behaviour
-    {
-        public RenderMode renderMode;
-        public Camera worldCamera;
-        public int sortingOrder;
-        public bool overrideSorting;
-    }
+    public class Canvas : Behaviour { }
     public class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
@@ -64,54 +49,31 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction a) => calls.Add(a);
-        public void RemoveListener(UnityAction a) => calls.Remove(a);
-        public void RemoveAllListeners() => calls.Clear();
-        public int ListenerCount => calls.Count;
         public void Invoke() { foreach (var c in calls.ToArray()) c(); }
     }
     public class UnityEvent<T0>
     {
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> a) => calls.Add(a);
-        public void RemoveListener(UnityAction<T0> a) => calls.Remove(a);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke(T0 v) { foreach (var c in calls.ToArray()) c(v); }
     }
 }
 
 namespace UnityEngine.EventSystems
 {
-    public enum PointerInputButton { Left, Right, Middle }
     public class BaseEventData { }
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
         public PointerEventData(EventSystem es) { }
         public Vector2 position;
-        public Vector2 delta;
         public Camera pressEventCamera;
-        public Camera enterEventCamera;
-        public InputButton button;
-        public GameObject pointerEnter;
-        public int clickCount = 1;
     }
     public interface IEventSystemHandler { }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData e); }
     public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData e); }
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData e); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData e); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData e); }
-    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData e); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData e); }
-    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData e); }
     public class UIBehaviour : MonoBehaviour { }
-    public class EventSystem : UIBehaviour
-    {
-        public static EventSystem current { get; set; }
-        public GameObject currentSelectedGameObject { get; private set; }
-        public void SetSelectedGameObject(GameObject go) => currentSelectedGameObject = go;
-        public bool IsPointerOverGameObject() => false;
-    }
+    public class EventSystem : UIBehaviour { }
 }
 
 namespace UnityEngine.UI
@@ -124,31 +86,25 @@ namespace UnityEngine.UI
         public Color color = Color.white;
         public bool raycastTarget = true;
         public RectTransform rectTransform => (RectTransform)transform;
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => color = new Color(color.r, color.g, color.b, alpha);
-        public void SetAllDirty() { }
     }
     public class MaskableGraphic : Graphic { }
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-        public enum OriginHorizontal { Left, Right }
-        public enum OriginVertical { Bottom, Top }
+        public enum Type { Filled }
+        public enum FillMethod { Horizontal }
+        public enum OriginHorizontal { Left }
         public Sprite sprite;
         public Type type;
         public FillMethod fillMethod;
         public int fillOrigin;
         public float fillAmount = 1f;
-        public bool fillClockwise = true;
         public bool preserveAspect;
-        public void SetNativeSize() { }
     }
     public class RawImage : MaskableGraphic
     {
         public Texture texture;
         public Rect uvRect = new Rect(0, 0, 1, 1);
     }
-    public class Text : MaskableGraphic { public string text = ""; public int fontSize = 14; }
 
     public class Selectable : UIBehaviour { public bool interactable = true; public Graphic targetGraphic; public Image image => targetGraphic as Image; }
     public class Button : Selectable, IPointerClickHandler
@@ -157,13 +113,6 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
         /// <summary>A click, as the host gives it: only an interactable, active button reacts.</summary>
         public void OnPointerClick(PointerEventData e) { if (interactable && isActiveAndEnabled) onClick.Invoke(); }
-    }
-    public class Toggle : Selectable
-    {
-        public class ToggleEvent : UnityEvent<bool> { }
-        public ToggleEvent onValueChanged = new ToggleEvent();
-        bool on;
-        public bool isOn { get => on; set { if (on == value) return; on = value; onValueChanged.Invoke(value); } }
     }
     public class Slider : Selectable
     {
@@ -183,7 +132,6 @@ namespace UnityEngine.UI
                 v = n; onValueChanged.Invoke(n);
             }
         }
-        public void SetValueWithoutNotify(float n) => v = Mathf.Clamp(n, minValue, maxValue);
     }
     public class InputField : Selectable
     {
@@ -196,27 +144,21 @@ namespace UnityEngine.UI
     }
     public class ScrollRect : UIBehaviour
     {
-        public RectTransform content;
         public float verticalNormalizedPosition = 1f;
-        public float horizontalNormalizedPosition;
     }
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
+        public enum ScaleMode { ScaleWithScreenSize }
         public ScaleMode uiScaleMode;
-        public ScreenMatchMode screenMatchMode;
         public Vector2 referenceResolution = new Vector2(800, 600);
         public float matchWidthOrHeight;
     }
     public class AspectRatioFitter : UIBehaviour
     {
-        public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
+        public enum AspectMode { FitInParent }
         public AspectMode aspectMode;
         public float aspectRatio = 1f;
     }
-    public class LayoutRebuilder { public static void ForceRebuildLayoutImmediate(RectTransform rt) { } }
-    public class GraphicRaycaster : UIBehaviour { }
 }
 
 namespace TMPro
@@ -225,35 +167,17 @@ namespace TMPro
     using UnityEngine.Events;
     using UnityEngine.UI;
 
-    public enum TextAlignmentOptions { Left, Center, Right, TopLeft, Top, Midline }
     public class TMP_Text : MaskableGraphic
     {
         string t = "";
         public virtual string text { get => t; set => t = value ?? ""; }
-        public float fontSize = 36;
-        public TextAlignmentOptions alignment;
-        public bool enableWordWrapping = true;
-        public int maxVisibleCharacters = 99999;
-        public void SetText(string s) => text = s;
-        public void ForceMeshUpdate() { }
     }
     public class TextMeshProUGUI : TMP_Text { }
-    public class TextMeshPro : TMP_Text { }
-    public class TMP_InputField : Selectable
-    {
-        public class SubmitEvent : UnityEvent<string> { }
-        public SubmitEvent onEndEdit = new SubmitEvent();
-        public SubmitEvent onValueChanged = new SubmitEvent();
-        string t = "";
-        public string text { get => t; set { t = value ?? ""; onValueChanged.Invoke(t); } }
-    }
     public class TMP_Dropdown : Selectable
     {
         public class OptionData
         {
             public string text;
-            public Sprite image;
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
         public class DropdownEvent : UnityEvent<int> { }
@@ -274,7 +198,6 @@ namespace TMPro
         public void SetValueWithoutNotify(int n) { v = options.Count == 0 ? 0 : Mathf.Clamp(n, 0, options.Count - 1); RefreshShownValue(); }
         public void ClearOptions() { options.Clear(); v = 0; }
         public void AddOptions(List<string> list) { foreach (var s in list) options.Add(new OptionData(s)); }
-        public void AddOptions(List<OptionData> list) => options.AddRange(list);
         public void RefreshShownValue() { if (captionText != null && v < options.Count) captionText.text = options[v].text; }
     }
 }
