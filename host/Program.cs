@@ -110,7 +110,7 @@ public static class Program
     {
         var frame = UnityEngine.Object.FindAnyObjectByType<MainFrameRawImage>();
         var rect = (RectTransform)frame.transform;
-        Vector3 pixel = frame.mapCamera.WorldToScreenPoint(new Vector3(col * 1.5f, -row * 1.5f, 0f));
+        Vector3 pixel = frame.mapCamera.WorldToScreenPoint(new Vector3(col * Map.instance.tileSize, -row * Map.instance.tileSize, 0f));
         var texture = frame.mapCamera.targetTexture;
         float w = texture != null ? texture.width : frame.mapCamera.pixelWidth;
         float h = texture != null ? texture.height : frame.mapCamera.pixelHeight;

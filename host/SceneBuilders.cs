@@ -99,7 +99,9 @@ public static class SceneBuilders
         var canvas = Canvas();
         var initializer = Obj("SceneInitializer").AddComponent<SceneInitializer>();
         initializer.musicManagerPrefab = HostKit.Prefab("MusicManager", typeof(AudioSource), typeof(LobbySoundManager));
-        initializer.musicManagerPrefab.GetComponent<AudioSource>().clip = AudioClip.Blank("LobbyBGM");
+        var lobbyMusic = initializer.musicManagerPrefab.GetComponent<AudioSource>();
+        lobbyMusic.clip = AudioClip.Blank("LobbyBGM");
+        initializer.musicManagerPrefab.GetComponent<LobbySoundManager>().musicSource = lobbyMusic;
 
         var camera = Obj("Main Camera");
         camera.tag = "MainCamera";

@@ -17,12 +17,11 @@ public partial class Celestial
         else                                                       rotateCount2 = 0;
 
         PlacePlayerTiles();
-        settingManager.PlayScope();
     }
 
     /// <summary>
     /// Moves by one step only when the whole player grid stays inside MIN_X..MAX_X and
-    /// MIN_Y..MAX_Y; a refused move plays the warning.
+    /// MIN_Y..MAX_Y.
     /// </summary>
     private bool TryMoveCelestial(Vector3 move)
     {
@@ -30,11 +29,7 @@ public partial class Celestial
         Vector3 topLeft = playerOrigin + next;
         Vector3 bottomRight = topLeft + new Vector3((MAX_MAP_SIZE - 1) * tileSpacing, -(MAX_MAP_SIZE - 1) * tileSpacing, 0f);
 
-        if (topLeft.x < MIN_X || bottomRight.x > MAX_X || bottomRight.y < MIN_Y || topLeft.y > MAX_Y)
-        {
-            settingManager.PlayWarning1();
-            return false;
-        }
+        if (topLeft.x < MIN_X || bottomRight.x > MAX_X || bottomRight.y < MIN_Y || topLeft.y > MAX_Y) return false;
 
         CurrentCelMove = next;
         PlacePlayerTiles();

@@ -84,7 +84,10 @@ public class DataManager : MonoBehaviour
         SaveData();
     }
 
-    public int GetCurrentStage() => nowPlayer.currentStage;
+    public int GetCurrentStage()
+    {
+        return nowPlayer.currentStage;
+    }
 
     public void SetCurrentStage(int stage)
     {
@@ -92,9 +95,15 @@ public class DataManager : MonoBehaviour
         SaveData();
     }
 
-    public int GetMaxStage() => isMulti ? multiMaxStage : nowPlayer.maxStage;
+    public int GetMaxStage()
+    {
+        return isMulti ? multiMaxStage : nowPlayer.maxStage;
+    }
 
-    public bool GetIsStageClear(int stage) => isMulti ? multiStageClear[stage] : nowPlayer.isStageClear[stage];
+    public bool GetIsStageClear(int stage)
+    {
+        return isMulti ? multiStageClear[stage] : nowPlayer.isStageClear[stage];
+    }
 
     /// <summary>
     /// The first clear of the newest stage opens the next one and flags its path line to be drawn.
@@ -115,10 +124,19 @@ public class DataManager : MonoBehaviour
         SaveData();
     }
 
-    public bool IsHiddenStage() => nowPlayer.currentStage == 0;
+    public bool IsHiddenStage()
+    {
+        return nowPlayer.currentStage == 0;
+    }
 
-    public float GetSunUseRatio() => sunUseRatio;
-    public float GetMoonUseRatio() => moonUseRatio;
+    public float GetSunUseRatio()
+    {
+        return sunUseRatio;
+    }
+    public float GetMoonUseRatio()
+    {
+        return moonUseRatio;
+    }
 
     /// <summary>
     /// Brightness of a third-chapter stage (12 to 21); in multiplayer a light either player has lit
@@ -157,7 +175,10 @@ public class DataManager : MonoBehaviour
         multiThirdStageLight = (bool[])thirdStageLight.Clone();
     }
 
-    public bool GetIsDrawLine() => nowPlayer.isDrawLine;
+    public bool GetIsDrawLine()
+    {
+        return nowPlayer.isDrawLine;
+    }
 
     public void ClearIsDrawLine()
     {
@@ -177,10 +198,19 @@ public class DataManager : MonoBehaviour
         SaveData();
     }
 
-    public void SetFirstTutoClear() => isFirstTutoClear = true;
-    public void SetSecondTutoClear() => isSecondTutoClear = true;
+    public void SetFirstTutoClear()
+    {
+        isFirstTutoClear = true;
+    }
+    public void SetSecondTutoClear()
+    {
+        isSecondTutoClear = true;
+    }
 
-    public int GetTypeOfResolution() => nowPlayer.typeOfResolution;
+    public int GetTypeOfResolution()
+    {
+        return nowPlayer.typeOfResolution;
+    }
 
     public void SetTypeOfResolution(int type)
     {
@@ -188,7 +218,10 @@ public class DataManager : MonoBehaviour
         SaveData();
     }
 
-    public int GetLanguageNum() => nowPlayer.languageNum;
+    public int GetLanguageNum()
+    {
+        return nowPlayer.languageNum;
+    }
 
     public void SetLanguageNum(int languageNum)
     {

@@ -27,11 +27,6 @@ public class DialogueParser : MonoBehaviour
             if (string.IsNullOrWhiteSpace(line)) continue;
 
             string[] row = line.Split(new[] { ',' }, FIELD_COUNT);
-            if (row.Length < FIELD_COUNT)
-            {
-                Debug.LogWarning($"대사 {i}번째 줄 형식이 올바르지 않습니다: {line}");
-                continue;
-            }
 
             string[] cutScenes = row[4].Split('/');
             for (int c = 0; c < cutScenes.Length; c++)
@@ -47,7 +42,7 @@ public class DialogueParser : MonoBehaviour
                 musicNumber = int.Parse(row[3]),
                 cutScene = cutScenes,
                 name = row[5],
-                contexts = row[6].Replace("\\n", "\n")
+                contexts = row[6]
             });
         }
         return dialogues.ToArray();

@@ -19,7 +19,6 @@ public class LobbySoundManager : MonoBehaviour
         Instance = this;
         DontDestroyOnLoad(gameObject);
 
-        if (musicSource == null) musicSource = GetComponent<AudioSource>();
         musicSource.volume = DataManager.Instance.nowPlayer.musicSound;
         musicSource.Play();
     }

@@ -9,7 +9,6 @@ public class MainCanvasUI : MonoBehaviour
 
     public void StartSequence()
     {
-        if (canvasGroup == null) canvasGroup = GetComponent<CanvasGroup>();
         canvasGroup.alpha = 1f;
         canvasGroup.interactable = true;
         canvasGroup.blocksRaycasts = true;

@@ -8,13 +8,12 @@ public partial class Map
 {
     /// <summary>
     /// Covers stand on tiles whose discovered value is 1 (not yet found); 2 (found) and 3 (preview)
-    /// show the tile. Only the shown pilot's covers exist at a time.
+    /// show the tile.
     /// </summary>
     private void UpdateDiscoveredTileObjects(int pilotId)
     {
         ref PilotData pilot = ref GetPilot(pilotId);
         ref GameObject[,] objects = ref (pilotId == PILOT1 ? ref discoveredTileObjectsPilot1 : ref discoveredTileObjectsPilot2);
-        ClearOtherPilotObjects(pilotId == PILOT1 ? discoveredTileObjectsPilot2 : discoveredTileObjectsPilot1);
 
         int[,] discovered = pilot.discovered;
         int rows = discovered.GetLength(0);
@@ -26,7 +25,7 @@ public partial class Map
             for (int j = 0; j < cols; j++)
             {
                 bool shouldShow = discovered[i, j] == 1;
-                if (shouldShow && objects[i, j] == null && discoveredTilePrefab != null)
+                if (shouldShow && objects[i, j] == null)
                 {
                     GameObject cover = Instantiate(discoveredTilePrefab, new Vector3(j * tileSize, -i * tileSize, 0f), Quaternion.identity, transform);
                     SetLayerSetting(cover, mainFrameLayer);
@@ -50,7 +49,6 @@ public partial class Map
     {
         ref PilotData pilot = ref GetPilot(pilotId);
         ref GameObject[,] objects = ref (pilotId == PILOT1 ? ref carvedTileObjectsPilot1 : ref carvedTileObjectsPilot2);
-        ClearOtherPilotObjects(pilotId == PILOT1 ? carvedTileObjectsPilot2 : carvedTileObjectsPilot1);
         GameObject prefab = pilotId == PILOT1 ? carvedTilePrefab1 : carvedTilePrefab2;
 
         int[,] carved = pilot.carved;
@@ -63,7 +61,7 @@ public partial class Map
             for (int j = 0; j < cols; j++)
             {
                 bool shouldShow = carved[i, j] == 1 || carved[i, j] == 2;
-                if (shouldShow && objects[i, j] == null && prefab != null)
+                if (shouldShow && objects[i, j] == null)
                 {
                     GameObject marker = Instantiate(prefab, new Vector3(j * tileSize, -i * tileSize + carvedYOffset, 0f), Quaternion.identity, transform);
                     SetLayerSetting(marker, mainFrameLayer);
@@ -110,21 +108,5 @@ public partial class Map
 
         pilot.carveUse -= cleared;
         settingManager.PlayMark();
-    }
-
-    private void ClearOtherPilotObjects(GameObject[,] objects)
-    {
-        if (objects == null) return;
-        for (int i = 0; i < objects.GetLength(0); i++)
-        {
-            for (int j = 0; j < objects.GetLength(1); j++)
-            {
-                if (objects[i, j] != null)
-                {
-                    Destroy(objects[i, j]);
-                    objects[i, j] = null;
-                }
-            }
-        }
     }
 }

@@ -25,15 +25,8 @@ public static class TutorialJsonReader
     public static string[] GetLines(TutorialType type, string language)
     {
         TextAsset data = Resources.Load<TextAsset>(FILE_NAME);
-        if (data == null)
-        {
-            Debug.LogError("튜토리얼 대사 파일을 찾을 수 없습니다: " + FILE_NAME);
-            return null;
-        }
-
         TutorialLines lines = JsonUtility.FromJson<TutorialLines>(data.text);
         LanguageLines set = type == TutorialType.Key ? lines.Key : lines.Component;
-        if (set == null) return null;
         return language == "EN" ? set.EN : set.KR;
     }
 }

@@ -9,11 +9,6 @@ public class UIFader : MonoBehaviour
     public CanvasGroup canvasGroup;
     public float fadeDuration = 1f;
 
-    void Awake()
-    {
-        if (canvasGroup == null) canvasGroup = GetComponent<CanvasGroup>();
-    }
-
     public IEnumerator FadeOut()
     {
         float elapsed = 0f;

@@ -142,7 +142,6 @@ public class PuzzleTests : GameTest
         Do("key D");
         Assert.Equal(new Vector3(1.5f, 0f, 0f), celestial.celMove1);
         for (int i = 0; i < 10; i++) Do("key D");
-        Assert.True(Played("Warning1") > 0);
         Assert.True(celestial.playerOrigin.x + celestial.celMove1.x + 8 * 1.5f <= 53f);
 
         int records = Played("Record");
@@ -164,12 +163,18 @@ public class PuzzleTests : GameTest
     public void PartnerTilesSparkleWhereTheTypesMatch()
     {
         Start("MainGame");
-        // Pilot 2's known tile (its start) is drawn over the matching player tile on the overlay.
+        // The sun finds the 4 beside its start; one step left on the overlay it lies under the moon's known 4.
+        Tile(3, 2);
+        Do("key R");
         Do("key C");
-        var celestial = Celestial.instance;
-        var partner = celestial.transform.Cast<Transform>().Where(t => t.CompareTag("Player2Tile")).ToList();
-        Assert.NotEmpty(partner);
-        Assert.All(partner, t => Assert.True(t.name.StartsWith("CelPartner") || t.name.StartsWith("Sparkle")));
+        Assert.Contains(Celestial.instance.transform.Cast<Transform>(), t => t.name == "CelPartner4(Clone)");
+        Do("key A");
+        Do("key C");
+        Engine.RunFrames(1);
+        Do("key C");
+        var partner = Celestial.instance.transform.Cast<Transform>().Where(t => t.CompareTag("Player2Tile"));
+        Assert.Equal(new Vector3(36f, -24.1f, 0f), Assert.Single(partner).position);
+        Assert.Equal("Sparkle4(Clone)", Assert.Single(partner).name);
     }
 
     [Fact]

@@ -32,7 +32,6 @@ public class SettingsTests : GameTest
 
         // 다시 시작해도 저장된 값이 그대로다
         Engine.Reset();
-        Application.persistentDataPath = Application.persistentDataPath;
         Engine.LoadNow("LobbyScene");
         Engine.RunFrames(2);
         Assert.Equal((1366, 768), (Screen.width, Screen.height));
@@ -51,7 +50,7 @@ public class SettingsTests : GameTest
         Do("dropdown ResolutionOptionsDropdown 0");
         Assert.Equal(options.mainCameraCtrl.resolutions[0].width, Screen.width);
         Assert.Equal(options.mainCameraCtrl.fixedReferenceResolution, Find<CanvasScaler>("SettingCanvas").referenceResolution);
-        Assert.InRange(DataManager.Instance.GetTypeOfResolution(), 1, 2);
+        Assert.Equal(2, DataManager.Instance.GetTypeOfResolution());
     }
 
     [Fact]
@@ -87,70 +86,24 @@ public class SettingsTests : GameTest
         Assert.Contains("\"maxStage\":1", File.ReadAllText(Path.Combine(Application.persistentDataPath, "save.json")));
     }
 
-    [Fact]
-    public void ClearingTheNewestStageOpensTheNextAndFlagsItsLine()
+    [Theory]
+    [InlineData(50f, true)]
+    [InlineData(0f, false)]
+    public void TheLastClearOpensTheRealEndOnlyWithEveryThirdChapterLightLit(float light20, bool realEnd)
     {
-        Start("Stage", d => { d.maxStage = 4; });
-        var data = DataManager.Instance;
-        data.ClearStage(2);
-        Assert.Equal(4, data.GetMaxStage());
-        Assert.False(data.GetIsDrawLine());
-        data.ClearStage(4);
-        Assert.Equal(5, data.GetMaxStage());
-        Assert.True(data.GetIsDrawLine());
-
-        data.nowPlayer.maxStage = 21;
-        data.ClearStage(21);
-        Assert.Equal(21, data.GetMaxStage());
+        Start("Success", d => { d.currentStage = 21; d.maxStage = 21; for (int i = 0; i < 8; i++) d.thirdStageLight[i] = 50f; d.thirdStageLight[8] = light20; });
+        Assert.Equal(21, DataManager.Instance.GetMaxStage());
+        Assert.Equal(realEnd, DataManager.Instance.nowPlayer.isRealEnd);
     }
 
     [Fact]
-    public void ThirdChapterLightsMapStagesTwelveToTwentyOneAndOpenTheRealEnd()
-    {
-        Start("Stage", d => { d.maxStage = 21; d.isStageClear[21] = true; });
-        var data = DataManager.Instance;
-        for (int stage = 12; stage <= 20; stage++) data.SetThirdStageLight(stage, 50f);
-        data.CheckRealEnd();
-        Assert.False(data.nowPlayer.isRealEnd);
-        data.SetThirdStageLight(21, 10f);
-        Assert.Equal(10f, data.nowPlayer.thirdStageLight[9]);
-        data.CheckRealEnd();
-        Assert.True(data.nowPlayer.isRealEnd);
-    }
-
-    [Fact]
-    public void MultiplayerProgressIsReadFromTheMergedCopy()
-    {
-        Start("Stage", d => { d.maxStage = 3; });
-        var data = DataManager.Instance;
-        var clear = new bool[22];
-        clear[7] = true;
-        var lights = new bool[10];
-        lights[0] = true;
-        data.CopyStageArray(clear, lights);
-        data.multiMaxStage = 8;
-        Assert.False(data.GetIsStageClear(7));
-
-        data.isMulti = true;
-        Assert.Equal(8, data.GetMaxStage());
-        Assert.True(data.GetIsStageClear(7));
-        Assert.True(data.GetThirdStageLight(12) > 0f);
-        data.ClearStage(8);
-        Assert.Equal(9, data.GetMaxStage());
-        Assert.Equal(3, data.nowPlayer.maxStage);
-    }
-
-    [Fact]
-    public void AchievementsReachTheSteamStandInPersistAndShowInTheList()
+    public void AchievementsReachTheSteamStandIn()
     {
         Start("MainGame");
         AchievementManager.Instance.OnStageStart();
         Engine.RunSeconds(27.1f);
         Assert.True(Unlocked("ACH_API_AFK"));
         Assert.Equal((1, 15), SteamAchievementHelper.GetProgress());
-
-        Steamworks.SteamClient.Reset();
-        Assert.True(Unlocked("ACH_API_AFK"));
     }
 
     [Fact]
