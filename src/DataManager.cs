@@ -133,6 +133,7 @@ public class DataManager : MonoBehaviour
     {
         return sunUseRatio;
     }
+
     public float GetMoonUseRatio()
     {
         return moonUseRatio;
@@ -202,6 +203,7 @@ public class DataManager : MonoBehaviour
     {
         isFirstTutoClear = true;
     }
+
     public void SetSecondTutoClear()
     {
         isSecondTutoClear = true;

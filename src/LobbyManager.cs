@@ -270,15 +270,7 @@ public class LobbyManager : MonoBehaviour
                     {
                         _currentLobby = lobbyInfo;
                         
-                        UpdateLobbyMembersInfo();
-                        UpdateCharacterInfo();
-                        
-                        // ChangeCharactor에게 로비 데이터 변경 알림
-                        ChangeCharactor changeCharactor = FindObjectOfType<ChangeCharactor>();
-                        if (changeCharactor != null)
-                        {
-                            changeCharactor.OnLobbyDataUpdated();
-                        }
+                        RefreshLobbyUI();
                     }
                     else
                     {
@@ -300,6 +292,22 @@ public class LobbyManager : MonoBehaviour
                     }
                 }
             );
+        }
+    }
+    
+    /// <summary>
+    /// 새로 받은 로비 정보로 멤버, 캐릭터, 버튼 표시 갱신
+    /// </summary>
+    private void RefreshLobbyUI()
+    {
+        UpdateLobbyMembersInfo();
+        UpdateCharacterInfo();
+        
+        // ChangeCharactor에게 로비 데이터 변경 알림
+        ChangeCharactor changeCharactor = FindObjectOfType<ChangeCharactor>();
+        if (changeCharactor != null)
+        {
+            changeCharactor.OnLobbyDataUpdated();
         }
     }
     
@@ -495,15 +503,7 @@ public class LobbyManager : MonoBehaviour
                         // 전원 입장 여부 확인
                         bool isMemberChanged = _currentLobby.current_players != lobbyInfo.current_players;
                         _currentLobby = lobbyInfo;
-                        UpdateLobbyMembersInfo();
-                        UpdateCharacterInfo();
-                        
-                        // ChangeCharactor에게 로비 데이터 변경 알림
-                        ChangeCharactor changeCharactor = FindObjectOfType<ChangeCharactor>();
-                        if (changeCharactor != null)
-                        {
-                            changeCharactor.OnLobbyDataUpdated();
-                        }
+                        RefreshLobbyUI();
                         
                         if (isMemberChanged)
                         {
