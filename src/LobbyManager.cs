@@ -508,12 +508,12 @@ public class LobbyManager : MonoBehaviour
                         if (isMemberChanged)
                         {
                             Debug.Log($"🔄 로비 멤버 수 변경: {lobbyInfo.current_players}/{lobbyInfo.max_players}");
-                            
-                            // 전원 입장 완료 시 게임 데이터 동기화
-                            if (lobbyInfo.current_players == lobbyInfo.max_players && !DataManager.Instance.isMulti)
-                            {
-                                StartGameDataSync();
-                            }
+                        }
+                        
+                        // 전원 입장 완료 시 게임 데이터 동기화
+                        if (lobbyInfo.current_players == lobbyInfo.max_players && !DataManager.Instance.isMulti)
+                        {
+                            StartGameDataSync();
                         }
                     }
                 },

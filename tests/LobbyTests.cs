@@ -44,20 +44,26 @@ public class LobbyTests : GameTest, IClassFixture<LobbyServerFixture>
 
     private static LobbyManager Lobby => Find<LobbyManager>();
 
-    [Fact]
-    public void TwoPlayersCreateJoinChooseSyncAndTheHostStartsTheGame()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void TwoPlayersCreateJoinChooseSyncAndTheHostStartsTheGame(bool hostPicksBeforeThePoll)
     {
         Start("LobbyScene", d => d.maxStage = 9);
         Do("click CreateLobbyButton");
         Assert.True(Until(() => Lobby.CurrentLobbyID != null && Logged("WebSocket 연결 성공")));
         string id = Lobby.CurrentLobbyID;
         Assert.True(Lobby.IsHost);
-        Do("click SunButton");
-        Assert.True(Until(() => Logged("캐릭터 선택 업데이트 성공")));
+        if (!hostPicksBeforeThePoll)
+        {
+            Do("click SunButton");
+            Assert.True(Until(() => Logged("캐릭터 선택 업데이트 성공")));
+        }
 
-        // 게스트는 호스트가 고른 뒤에 고른다
+        // 게스트는 호스트가 고른 뒤에 고른다; 입장 직후 호스트가 고르면 그 응답이 먼저 2명을 받는다
         Call(HttpMethod.Post, $"/lobby/{id}/join/{Other}");
-        Assert.True(Until(() => Logged("호스트 게임 데이터 전송 완료")));
+        if (hostPicksBeforeThePoll) Do("click SunButton");
+        Assert.True(Until(() => Logged("캐릭터 선택 업데이트 성공") && Logged("호스트 게임 데이터 전송 완료")));
         Call(HttpMethod.Put, $"/lobby/{id}/players/{Other}/character", "{\"character_type\":1}");
         var otherProgress = new PlayerData { maxStage = 4 };
         otherProgress.isStageClear[3] = true;
@@ -115,16 +121,19 @@ public class LobbyTests : GameTest, IClassFixture<LobbyServerFixture>
         Assert.True(Logged("[steam] left lobby 12345"));
     }
 
-    [Fact]
-    public void ALobbyFoundAtStartIsResumedSyncsWithTheNewGuestAndStarts()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void ALobbyFoundAtStartIsResumedSyncsWithTheGuestAndStarts(bool guestAlreadyIn)
     {
-        string id = "109775240000000888";
+        string id = "10977524000000088" + (guestAlreadyIn ? 9 : 8);
         Call(HttpMethod.Post, $"/lobby/{id}/create/{Me}", "{\"lobby_name\":\"L\",\"max_players\":2}");
+        if (guestAlreadyIn) Call(HttpMethod.Post, $"/lobby/{id}/join/{Other}");
         Start("LobbyScene");
         Assert.True(Until(() => Lobby.CurrentLobbyID == id && Logged("WebSocket 연결 성공")));
         Assert.True(Lobby.IsHost);
 
-        Call(HttpMethod.Post, $"/lobby/{id}/join/{Other}");
+        if (!guestAlreadyIn) Call(HttpMethod.Post, $"/lobby/{id}/join/{Other}");
         Assert.True(Until(() => Logged("호스트 게임 데이터 전송 완료")));
         Call(HttpMethod.Post, $"/lobby/{id}/game-data/{Other}", JsonUtility.ToJson(new PlayerData { maxStage = 2 }));
         Assert.True(Until(() => DataManager.Instance.isMulti));
