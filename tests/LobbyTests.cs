@@ -47,14 +47,14 @@ public class LobbyTests : GameTest, IClassFixture<LobbyServerFixture>
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void TwoPlayersCreateJoinChooseSyncAndTheHostStartsTheGame(bool hostPicksBeforeThePoll)
+    public void TwoPlayersCreateJoinChooseSyncAndTheHostStartsTheGame(bool hostPicksAfterTheGuestJoins)
     {
         Start("LobbyScene", d => d.maxStage = 9);
         Do("click CreateLobbyButton");
         Assert.True(Until(() => Lobby.CurrentLobbyID != null && Logged("WebSocket 연결 성공")));
         string id = Lobby.CurrentLobbyID;
         Assert.True(Lobby.IsHost);
-        if (!hostPicksBeforeThePoll)
+        if (!hostPicksAfterTheGuestJoins)
         {
             Do("click SunButton");
             Assert.True(Until(() => Logged("캐릭터 선택 업데이트 성공")));
@@ -62,7 +62,7 @@ public class LobbyTests : GameTest, IClassFixture<LobbyServerFixture>
 
         // 게스트는 호스트가 고른 뒤에 고른다; 입장 직후 호스트가 고르면 그 응답이 먼저 2명을 받는다
         Call(HttpMethod.Post, $"/lobby/{id}/join/{Other}");
-        if (hostPicksBeforeThePoll) Do("click SunButton");
+        if (hostPicksAfterTheGuestJoins) Do("click SunButton");
         Assert.True(Until(() => Logged("캐릭터 선택 업데이트 성공") && Logged("호스트 게임 데이터 전송 완료")));
         Call(HttpMethod.Put, $"/lobby/{id}/players/{Other}/character", "{\"character_type\":1}");
         var otherProgress = new PlayerData { maxStage = 4 };
