@@ -140,7 +140,7 @@ public class AnswerOfPuzzle : MonoBehaviour
 
     /// <summary>
     /// Draws both players' real 9x9 boards on one grid, with player 1's tile taking the cell when
-    /// it is nonzero.
+    /// it is a tile (1 to 5).
     /// </summary>
     void SpawnCombinedRawMap(string csvFileName1, string csvFileName2, string parentName, Vector2 centerPosition)
     {
@@ -176,9 +176,8 @@ public class AnswerOfPuzzle : MonoBehaviour
 
                 int val1 = raw1[y, x];
                 int val2 = raw2[y, x];
-                // If val1 is nonzero but out of range while val2 is in range, tileIndex still
-                // comes from val1.
-                int tileIndex = val1 != 0 ? val1 : val2;
+                // Player 1's tile takes the cell when its value is 1 to 5; otherwise player 2's is used.
+                int tileIndex = (val1 >= 1 && val1 <= 5) ? val1 : val2;
 
                 if ((val1 >= 1 && val1 <= 5) || (val2 >= 1 && val2 <= 5))
                 {

@@ -67,8 +67,6 @@ public class AnswerOnMap : MonoBehaviour
     { 
         DestroyAllMaps();
 
-        // Calling this twice within the delay starts two coroutines. Both boards get drawn,
-        // because the second clear runs before either one is spawned.
         StartCoroutine(GenerateMapsWithDelay(1f)); // 1초 대기
     }
 
@@ -81,6 +79,9 @@ public class AnswerOnMap : MonoBehaviour
 
     public void DestroyAllMaps()
     {
+        // A board still waiting to be drawn is dropped too.
+        StopAllCoroutines();
+
         // 이미 생성된 맵이 있으면 삭제
         foreach (var mapParent in spawnedMapParents)
         {
@@ -131,8 +132,8 @@ public class AnswerOnMap : MonoBehaviour
 
                 int val1 = raw1[y, x];
                 int val2 = raw2[y, x];
-                // Player 1's tile takes the cell when it is nonzero; otherwise player 2's is used.
-                int tileIndex = val1 != 0 ? val1 : val2;
+                // Player 1's tile takes the cell when its value is 1 to 5; otherwise player 2's is used.
+                int tileIndex = (val1 >= 1 && val1 <= 5) ? val1 : val2;
 
                 // Values 1 to 5 draw a tile, and value n maps to prefabs[n - 1].
                 if ((val1 >= 1 && val1 <= 5) || (val2 >= 1 && val2 <= 5))

@@ -28,6 +28,8 @@ public class CameraHeightMover : MonoBehaviour
     public Button multiPlayButton;
     public Button singlePlayButton;
 
+    private bool isSwitching;
+
 
     void Awake()
     {
@@ -79,7 +81,9 @@ public class CameraHeightMover : MonoBehaviour
 
     void SwitchingSky()
     {
-        // Both buttons can start this again while it is still running.
+        // One transition at a time: a second press, on either button, waits for the scene change.
+        if (isSwitching) return;
+        isSwitching = true;
         StartCoroutine(SkyTransitionSequence());
 
     }

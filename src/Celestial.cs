@@ -84,9 +84,9 @@ public partial class Celestial : MonoBehaviour
     }
 
     private void LateUpdate() {
-        // Partner tiles rebuild every frame, even with the overlay closed, since colour depends on
+        // While the overlay is open, partner tiles rebuild every frame, since colour depends on
         // overlapping player tiles found by physics.
-        PlacePartnerTiles();
+        if (celSwitch) PlacePartnerTiles();
     }
 
     /// <summary>

@@ -177,6 +177,8 @@ public class ComponentTutorial : MonoBehaviour
                         break;
 
                     case 22:
+                        // Once the link has started, E no longer opens the Answer button again.
+                        if (Link_anim.GetBool("BothAnim")) break;
                         settingManager.PlayMark();
                         PressEKey.SetActive(false);
                         enoteraLight.SetActive(true);

@@ -49,6 +49,7 @@ public class MainFrameCam : MonoBehaviour
     private SettingManager settingManager;
     private Camera cam;
     private int currentStep;
+    private RenderTexture renderTexture;
     public bool isZoomActive;
     private bool isDraggingZoom;
 
@@ -180,9 +181,20 @@ public class MainFrameCam : MonoBehaviour
         RenderTexture rtex = new RenderTexture(width, height, 16);
         rtex.name = "RT_MainFrameCamera";
         cam.targetTexture = rtex;
+        renderTexture = rtex;
 
         // RawImage에 할당
         targetRawImage.texture = rtex;
+    }
+
+    void OnDestroy()
+    {
+        // 생성한 RT 해제
+        if (renderTexture != null)
+        {
+            renderTexture.Release();
+            Destroy(renderTexture);
+        }
     }
 
     void ApplyZoom()

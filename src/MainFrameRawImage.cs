@@ -73,8 +73,9 @@ public class MainFrameRawImage : MonoBehaviour, IPointerClickHandler {
             var ch = col.GetComponent<TileClickHandler>();
             if (ch != null) {
                 // Checked again because teleport state can change between the early return and
-                // this point only through the calls above; kept as a guard before acting.
-                if (!Player.Instance.isTeleporting) {
+                // this point only through the calls above; kept as a guard before acting. Without
+                // a player the handler itself reports it.
+                if (Player.Instance == null || !Player.Instance.isTeleporting) {
                     ch.HandleClick();
                 }
             }

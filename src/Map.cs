@@ -486,7 +486,7 @@ public partial class Map : MonoBehaviour
     /// <summary>
     /// E키 입력 시 호출: 플레이어의 current 타일의 carved 값을 토글  
     /// 0 -> 1, 1 -> 0, 2 -> 2  
-    /// 단, carved == 0 상태에서 carveLimit < 1이면 아무 동작도 하지 않음.
+    /// 단, carved == 0 상태에서 carveUse가 carveLimit에 닿았으면 아무 동작도 하지 않음.
     /// </summary>
     public void ToggleCarvedAtPlayerPosition(int pilotId)
     {
@@ -523,7 +523,7 @@ public partial class Map : MonoBehaviour
 
         if (carvedArr[targetRow, targetCol] == 0)
         {
-            if (carveLimit < 1)
+            if (carveUse >= carveLimit)
             {
                 settingManager.PlayWarning1();
                 return;

@@ -80,8 +80,8 @@ public class MapModel
     }
 
     /// <summary>
-    /// Flips None and Carved; AnswerGiven tiles, Nix tiles and out-of-range cells return Failed and
-    /// stay unchanged.
+    /// Flips None and Carved; AnswerGiven tiles, Nix tiles, out-of-range cells and a new mark past
+    /// the stage's carve limit return Failed and stay unchanged.
     /// </summary>
     public CarveToggleResult ToggleCarvedTile(MapData mapData, int row, int col)
     {
@@ -96,6 +96,12 @@ public class MapModel
 
         if (current.Carved == CarvedState.None)
         {
+            // Only the player's own marks count against the limit, not AnswerGiven ones.
+            int carvedCount = 0;
+            foreach (var state in TileStates)
+                if (state.Carved == CarvedState.Carved) carvedCount++;
+            if (carvedCount >= mapData.CarveLimit) return CarveToggleResult.Failed;
+
             current.Carved = CarvedState.Carved;
             return CarveToggleResult.Added;
         }

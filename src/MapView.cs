@@ -130,8 +130,6 @@ public class MapView : MonoBehaviour
         ClearGrid(baseTileObjects);
         ClearGrid(discoveredTileObjects);
         ClearGrid(carvedTileObjects);
-        discoveredTileObjects = null;
-        carvedTileObjects = null;
     }
 
     private void RefreshDiscoveredTiles(MapData mapData, MapModel mapModel)
@@ -312,7 +310,7 @@ public class MapView : MonoBehaviour
     }
 
     /// <summary>
-    /// Destroys the objects but leaves the references in the array.
+    /// Destroys the objects and empties their slots, so the next refresh makes new ones.
     /// </summary>
     private void ClearGrid(GameObject[,] grid)
     {
@@ -327,6 +325,7 @@ public class MapView : MonoBehaviour
                 if (grid[i, j] != null)
                 {
                     Destroy(grid[i, j]);
+                    grid[i, j] = null;
                 }
             }
         }

@@ -85,7 +85,6 @@ public class ToPartner : MonoBehaviour
             DrawMinimapFromPilotData();
         }
 
-        DrawMinimapFromPilotData();
         InitializeRealPositionPartner();
         StartCoroutine(WaitForMapAndPlayer());
     }
@@ -141,7 +140,7 @@ public class ToPartner : MonoBehaviour
     {
         // Copies only while Player.Instance.isSolo is true; otherwise toShowCoordinate keeps
         // whatever it held before.
-        if (!Player.Instance.isSolo || Map.instance == null) return;
+        if (Player.Instance == null || !Player.Instance.isSolo || Map.instance == null) return;
 
         int otherPilot = (Player.Instance.pilot == 1) ? 2 : 1;
         ref Map.PilotData pilot = ref Map.instance.GetPilot(otherPilot);
@@ -189,7 +188,7 @@ public class ToPartner : MonoBehaviour
 
     public void InitializeRealPositionPartner()
     {
-        if (Map.instance == null) return;
+        if (Map.instance == null || Player.Instance == null) return;
 
         // In solo play the partner is always pilot 2; otherwise it is whichever pilot this player
         // is not.

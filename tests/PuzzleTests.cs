@@ -12,6 +12,7 @@ public class PuzzleTests : GameTest
         Start("MainGame");
 
         Assert.Equal(25, Map.instance.transform.Cast<Transform>().Count(t => t.name.StartsWith("Tile")));
+        Assert.Equal(25, Find<MapView>().transform.Cast<Transform>().Count(t => t.name == "Cover(Clone)"));
         Assert.Equal(new Vector3(4.5f, -3.6f, 0f), Player.Instance.transform.position);
         // Pilot 2 starts at (5,5) unrotated; stage 1 turns its map twice, so (3,3) in its view.
         Assert.Equal((3, 3), (ToPartner.instance.toPlayerRow, ToPartner.instance.toPlayerColumn));
@@ -93,6 +94,16 @@ public class PuzzleTests : GameTest
         Assert.Equal(0, Pilot(1).carved[3, 4]);
         Assert.Equal(2, Pilot(1).carved[4, 4]);
         Assert.Equal(1, Pilot(1).carveUse);
+
+        // Stage 1 allows two marks besides the given one; a third is refused with a warning.
+        Do("key E");
+        Tile(3, 3); Do("key E");
+        warnings = Played("Warning1");
+        Tile(3, 2); Do("key E");
+        Assert.Equal(0, Pilot(1).carved[3, 2]);
+        Assert.Equal(CarvedState.None, GameManager.Instance.GetMapModel(1).TileStates[3, 2].Carved);
+        Assert.Equal(3, Pilot(1).carveUse);
+        Assert.True(Played("Warning1") > warnings);
     }
 
     [Fact]
@@ -157,6 +168,7 @@ public class PuzzleTests : GameTest
         Assert.False(toggle.canvases[2].enabled);
         Assert.Equal(2, Played("GameBGM"));
         Assert.DoesNotContain(celestial.transform.Cast<Transform>(), t => t.CompareTag("Player1Tile"));
+        Assert.DoesNotContain(celestial.transform.Cast<Transform>(), t => t.CompareTag("Player2Tile"));
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -40,6 +41,42 @@ public class ScreenTests : GameTest
         Assert.Equal(5, canvas.Find("Pilot1").childCount);
         Assert.Equal(5, canvas.Find("Pilot2").childCount);
         Assert.NotNull(canvas.Find("Overlap"));
+    }
+
+    [Fact]
+    public void CombinedBoardsTakeTheMoonsTileWhereTheSunsValueDrawsNone()
+    {
+        // A copy of the stage data where the sun's first stage-1 tile holds 6, which draws no tile.
+        string resources = Resources.Root, copy = Path.Combine(Path.GetTempPath(), "res-" + System.Guid.NewGuid().ToString("N"));
+        foreach (var file in Directory.GetFiles(resources, "*", SearchOption.AllDirectories))
+        {
+            string to = copy + file.Substring(resources.Length);
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(file, to);
+        }
+        string[] lines = File.ReadAllLines(Path.Combine(copy, "Pilot1.txt"));
+        string[] fields = lines[1].Split(' '), cells = fields[9].Split(',');
+        cells[20] = "6";
+        fields[9] = string.Join(",", cells);
+        lines[1] = string.Join(" ", fields);
+        File.WriteAllLines(Path.Combine(copy, "Pilot1.txt"), lines);
+        Resources.Root = copy;
+        try
+        {
+            Start("Success");
+            Assert.Equal(25, Find<AnswerOfPuzzle>().transform.parent.Find("Overlap").childCount);
+
+            Engine.LoadNow("MainGame");
+            Engine.RunFrames(1);
+            Do("click AnswerMapButton");
+            Engine.RunSeconds(1.1f);
+            Assert.Equal(25, Find<AnswerOnMap>().transform.parent.Find("Overlap").childCount);
+        }
+        finally
+        {
+            Resources.Root = resources;
+            Directory.Delete(copy, true);
+        }
     }
 
     [Fact]
