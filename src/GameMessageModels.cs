@@ -43,8 +43,7 @@ public class PlayerActionData
     public string action_type;         // 액션 타입 (move, attack, use_skill 등)
     public string player_id;           // 플레이어 ID
     /// <summary>
-    /// Filled from JsonUtility.ToJson on a Dictionary, which JsonUtility does not serialize by
-    /// field.
+    /// The action's details as one JSON object, written from their dictionary by GameStateManager.
     /// </summary>
     public string action_data;         // 액션 상세 데이터 (JSON)
     public long timestamp;             // 실행 시간

@@ -182,7 +182,7 @@ public class GameStateManager : MonoBehaviour
         {
             action_type = actionType,
             player_id = _localPlayerId,
-            action_data = JsonUtility.ToJson(actionData),
+            action_data = ActionDataToJson(actionData),
             timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
         };
         
@@ -193,6 +193,26 @@ public class GameStateManager : MonoBehaviour
         _webSocketManager.SendPlayerAction(action);
         
         DebugLog($"🎯 플레이어 액션 실행: {actionType}");
+    }
+    
+    /// <summary>
+    /// JsonUtility skips dictionaries, so the details go out as one JSON object: strings quoted,
+    /// numbers and bools as they are, anything else (a Vector3) through JsonUtility.
+    /// </summary>
+    private static string ActionDataToJson(Dictionary<string, object> actionData)
+    {
+        var fields = new List<string>();
+        foreach (var pair in actionData)
+        {
+            string value =
+                pair.Value == null ? "null" :
+                pair.Value is string text ? "\"" + text.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"" :
+                pair.Value is bool flag ? (flag ? "true" : "false") :
+                pair.Value.GetType().IsPrimitive ? Convert.ToString(pair.Value, System.Globalization.CultureInfo.InvariantCulture) :
+                JsonUtility.ToJson(pair.Value);
+            fields.Add($"\"{pair.Key}\":{value}");
+        }
+        return "{" + string.Join(",", fields) + "}";
     }
     
     /// <summary>

@@ -106,9 +106,9 @@ public class LobbyApiService : MonoBehaviour
         // before the backend call, since onError has already fired inside the callback.
         CSteamID steamLobbyId = CSteamID.Nil;
         
-        // The CallResult is not stored in a field, so the callback depends on the object staying
-        // alive until Steam answers.
-        CallResult<LobbyCreated_t>.Create((result, ioFailure) =>
+        // The CallResult is kept alive until Steam answers (see the wait below); a collected one
+        // never calls back.
+        var lobbyCreated = CallResult<LobbyCreated_t>.Create((result, ioFailure) =>
         {
             // Set before the result is checked so the wait loop ends on both success and failure.
             callCompleted = true;
@@ -126,13 +126,15 @@ public class LobbyApiService : MonoBehaviour
             // Steam 로비에 메타데이터 설정
             SteamMatchmaking.SetLobbyData(steamLobbyId, "name", lobbyName);
             SteamMatchmaking.SetLobbyData(steamLobbyId, "game", "ArcanumNights");
-        }).Set(hSteamAPICall);
+        });
+        lobbyCreated.Set(hSteamAPICall);
 
         // Steam 콜백 대기
         while (!callCompleted)
         {
             yield return new WaitForSeconds(0.1f);
         }
+        GC.KeepAlive(lobbyCreated);
 
         // Steam 로비 생성 실패시 중단
         if (steamLobbyId == CSteamID.Nil)
@@ -259,7 +261,7 @@ public class LobbyApiService : MonoBehaviour
         bool callCompleted = false;
         bool joinSuccess = false;
         
-        CallResult<LobbyEnter_t>.Create((result, ioFailure) =>
+        var lobbyEntered = CallResult<LobbyEnter_t>.Create((result, ioFailure) =>
         {
             callCompleted = true;
             
@@ -274,13 +276,15 @@ public class LobbyApiService : MonoBehaviour
 
             Debug.Log($"✅ Steam 로비 참가 성공! 로비 ID: {result.m_ulSteamIDLobby}");
             joinSuccess = true;
-        }).Set(hSteamAPICall);
+        });
+        lobbyEntered.Set(hSteamAPICall);
 
         // Steam 콜백 대기
         while (!callCompleted)
         {
             yield return new WaitForSeconds(0.1f);
         }
+        GC.KeepAlive(lobbyEntered);
 
         // Steam 로비 참가 실패시 중단
         if (!joinSuccess)

@@ -498,7 +498,8 @@ public class LobbyManager : MonoBehaviour
             LobbyApiService.Instance.GetLobby(_currentLobby.lobby_id,
                 (lobbyInfo) =>
                 {
-                    if (lobbyInfo != null)
+                    // A reply that arrives after the lobby was left is dropped.
+                    if (lobbyInfo != null && _currentLobby != null)
                     {
                         // 전원 입장 여부 확인
                         bool isMemberChanged = _currentLobby.current_players != lobbyInfo.current_players;

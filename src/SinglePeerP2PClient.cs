@@ -6,8 +6,8 @@ using System.Threading;
 using UnityEngine;
 
 /// <summary>
-/// Keeps one peer connection at a time; accepting or connecting again replaces peerClient without
-/// closing the earlier one.
+/// Keeps one peer connection at a time; connecting again closes the earlier peer, and listening
+/// again stops the earlier listener.
 /// </summary>
 public class SinglePeerP2PClient : TCPClient
 {
@@ -25,6 +25,7 @@ public class SinglePeerP2PClient : TCPClient
     {
         try
         {
+            listener?.Stop();
             listener = new TcpListener(System.Net.IPAddress.Any, listenPort);
             listener.Start();
             UnityEngine.Debug.Log($"Listening for P2P connection on port {listenPort}");
@@ -68,11 +69,13 @@ public class SinglePeerP2PClient : TCPClient
         try
         {
             // Disposing the reader closes the peer stream, so once this loop ends the connection
-            // cannot be used for sending.
-            using (var stream = peerClient.GetStream())
+            // cannot be used for sending. The loop keeps to the peer it started with, even when
+            // peerClient is replaced or cleared.
+            TcpClient peer = peerClient;
+            using (var stream = peer.GetStream())
             using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
             {
-                while (peerClient.Connected)
+                while (peer.Connected)
                 {
                     string message = reader.ReadLine();
                     if (message != null)
@@ -100,6 +103,7 @@ public class SinglePeerP2PClient : TCPClient
     {
         try
         {
+            peerClient?.Close();
             peerClient = new TcpClient(peerAddress, peerPort);
             UnityEngine.Debug.Log($"Connected to P2P peer at {peerAddress}:{peerPort}");
 

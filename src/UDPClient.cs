@@ -72,7 +72,7 @@ public class UDPClient
     {
         try
         {
-            client = new UdpClient();  // UDP 클라이언트
+            client = new UdpClient(0);  // UDP 클라이언트: 빈 포트에 바로 묶어 수신 스레드가 받을 수 있게 함
             // IPAddress.Parse accepts only a literal address. A host name in SERVER_IP throws here
             // and is caught below.
             serverEndPoint = new IPEndPoint(IPAddress.Parse(serverAddress), port);

@@ -51,9 +51,10 @@ public class WebSocketClient : MonoBehaviour
             yield return null;
         }
 
-        if (connectTask.Exception != null)
+        // A connect cancelled by Close or destroy has no exception, yet the socket is not open.
+        if (connectTask.Exception != null || connectTask.IsCanceled)
         {
-            error = connectTask.Exception.Message;
+            error = connectTask.Exception?.Message ?? "WebSocket 연결 취소됨";
             OnError?.Invoke(error);
             Debug.LogError($"❌ WebSocket 연결 실패: {error}");
             yield break;
@@ -70,9 +71,10 @@ public class WebSocketClient : MonoBehaviour
     // 메시지 수신 코루틴
     private System.Collections.IEnumerator ReceiveMessages()
     {
-        // A text message over 4096 bytes arrives over several reads, and each read is raised as
-        // its own OnMessageReceived call.
+        // A text message over 4096 bytes arrives over several reads; its pieces are gathered and
+        // raised as one OnMessageReceived call, decoded whole so no character is split.
         var buffer = new byte[4096];
+        var pieces = new System.IO.MemoryStream();
 
         while (_isConnected && _webSocket.State == WebSocketState.Open)
         {
@@ -96,7 +98,10 @@ public class WebSocketClient : MonoBehaviour
             // Binary frames are read and dropped.
             if (result.MessageType == WebSocketMessageType.Text)
             {
-                var message = Encoding.UTF8.GetString(buffer, 0, result.Count);
+                pieces.Write(buffer, 0, result.Count);
+                if (!result.EndOfMessage) continue;
+                var message = Encoding.UTF8.GetString(pieces.ToArray());
+                pieces.SetLength(0);
                 OnMessageReceived?.Invoke(message);
             }
             else if (result.MessageType == WebSocketMessageType.Close)
@@ -159,9 +164,11 @@ public class WebSocketClient : MonoBehaviour
         OnDisconnected?.Invoke();
     }
 
-    private void OnDestroy()
+    private async void OnDestroy()
     {
-        Close();
+        // The token and socket are released only once Close has finished with them.
+        await Close();
         _cancellationTokenSource?.Dispose();
+        _webSocket?.Dispose();
     }
 }

@@ -64,9 +64,13 @@ public class NetworkTests : GameTest, IClassFixture<LobbyServerFixture>
         socket.StartCoroutine(socket.Connect(EnvLoader.GetServerUrl().Replace("http", "ws") + "/lobby/556/ws/1"));
         Assert.True(Until(() => socket.IsOpen));
 
-        client.StartCoroutine(client.Post("/lobby/556/game-data/1", "{\"maxStage\":3}", r => { }));
+        // Longer than one 4096-byte read: it still arrives as one message.
+        string note = new string('x', 5000);
+        client.StartCoroutine(client.Post("/lobby/556/game-data/1", "{\"maxStage\":3,\"note\":\"" + note + "\"}", r => { }));
         Assert.True(Until(() => received.Count > 0));
-        Assert.Contains("game_data_sync", received[0]);
+        Engine.RunFrames(3);
+        Assert.Contains("game_data_sync", Assert.Single(received));
+        Assert.Contains(note, received[0]);
 
         socket.SendMessage("hello").Wait();
         Assert.True(Logged("WebSocket 메시지 전송: hello"));
