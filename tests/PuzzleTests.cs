@@ -78,6 +78,7 @@ public class PuzzleTests : GameTest
         Assert.Equal(CarvedState.Carved, GameManager.Instance.GetMapModel(1).TileStates[3, 3].Carved);
         Engine.RunFrames(1);
         Assert.Contains(Map.instance.transform.Cast<Transform>(), t => t.name == "SunMark(Clone)" && t.position == new Vector3(4.5f, -3.84f, 0f));
+        Assert.Contains(Find<MapView>().transform.Cast<Transform>(), t => t.name == "SunMark(Clone)" && t.position == new Vector3(4.5f, -3.84f, 0f));
 
         Do("key E");
         Assert.Equal(0, Pilot(1).carved[3, 3]);
