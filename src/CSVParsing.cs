@@ -54,18 +54,18 @@ public class CSVParsing
         int rotation = int.Parse(row[6]);
         // unrotation undoes rotation. For example, rotation 1 gives 3, and rotation 0 gives 0.
         int unrotation = (4 - rotation) % 4;
-        int playerRowAbs = int.Parse(row[3]);     // 행 번호
-        string[] linkValue = row[7].Split(',');
-        int[] rotateValue = RotateValue(linkValue, rotation);
-        int playerColRabs = rotateValue[0];       // 열 번호
-        int playerRowRabs = rotateValue[1];       // 행 번호
+        int carveLimit = int.Parse(row[3]);
+        string[] startPoint = row[7].Split(',');
+        int[] rotatedStart = RotateValue(startPoint, rotation);
+        int playerRow = rotatedStart[0];       // 행 번호
+        int playerCol = rotatedStart[1];       // 열 번호
 
         // 타일과 정답 맵 생성
         int[,] coordinateReal = new int[9, 9];
         int[,] answerReal = new int[9, 9];
 
-        string[] coordinateValueAbs = row[9].Split(',');
-        string[] answerValueAbs = row[10].Split(',');
+        string[] coordinateValues = row[9].Split(',');
+        string[] answerValues = row[10].Split(',');
 
         int k = 0;
         // The 81 values are read row-major: k = i*9 + j.
@@ -73,26 +73,26 @@ public class CSVParsing
         {
             for (int j = 0; j < 9; j++)
             {
-                coordinateReal[i, j] = int.Parse(coordinateValueAbs[k]);
-                answerReal[i, j] = int.Parse(answerValueAbs[k]);
+                coordinateReal[i, j] = int.Parse(coordinateValues[k]);
+                answerReal[i, j] = int.Parse(answerValues[k]);
                 k++;
             }
         }
         int totalTilesNum = CalculateNumberOfTile(coordinateReal);
 
-        // 정답 링크와 기여 링크 파싱
-        int[,] answerLinkAbs = new int[4, 4];
-        int[,] answerLinkRabs = new int[4, 4];
-        string[] answerLinkValueAbs = row[11].Split(',');
-        string[] answerLinkValueRabs = row[12].Split(',');
+        // 미니맵과 미니맵 정답 파싱
+        int[,] miniMap = new int[4, 4];
+        int[,] miniAnswer = new int[4, 4];
+        string[] miniMapValues = row[11].Split(',');
+        string[] miniAnswerValues = row[12].Split(',');
 
         k = 0;
         for (int i = 0; i < 4; i++)
         {
             for (int j = 0; j < 4; j++)
             {
-                answerLinkAbs[i, j] = int.Parse(answerLinkValueAbs[k]);
-                answerLinkRabs[i, j] = int.Parse(answerLinkValueRabs[k]);
+                miniMap[i, j] = int.Parse(miniMapValues[k]);
+                miniAnswer[i, j] = int.Parse(miniAnswerValues[k]);
                 k++;
             }
         }
@@ -102,14 +102,14 @@ public class CSVParsing
 
         return new MapData(
             tiles,
-            answerLinkAbs,
-            answerLinkRabs,
+            miniMap,
+            miniAnswer,
             rotation,
             unrotation,
-            playerRowAbs,
+            carveLimit,
             totalTilesNum,
-            playerColRabs,
-            playerRowRabs
+            playerRow,
+            playerCol
         );
     }
 
@@ -152,21 +152,21 @@ public class CSVParsing
     /// </summary>
     private int[] RotateValue(string[] value, int rotation)
     {
-        int[] valueAbs = new int[2] { int.Parse(value[0]), int.Parse(value[1]) };
-        int[] valueRabs = new int[2];
+        int[] position = new int[2] { int.Parse(value[0]), int.Parse(value[1]) };
+        int[] rotated = new int[2];
 
         switch (rotation)
         {
-            case 0: return valueAbs;
-            case 1: valueRabs[0] = valueAbs[1]; valueRabs[1] = 8 - valueAbs[0]; break;
-            case 2: valueRabs[0] = 8 - valueAbs[0]; valueRabs[1] = 8 - valueAbs[1]; break;
-            case 3: valueRabs[0] = 8 - valueAbs[1]; valueRabs[1] = valueAbs[0]; break;
+            case 0: return position;
+            case 1: rotated[0] = position[1]; rotated[1] = 8 - position[0]; break;
+            case 2: rotated[0] = 8 - position[0]; rotated[1] = 8 - position[1]; break;
+            case 3: rotated[0] = 8 - position[1]; rotated[1] = position[0]; break;
             default:
                 Debug.LogWarning($"잘못된 rotation 값입니다: {rotation}");
-                return valueAbs;
+                return position;
         }
 
-        return valueRabs;
+        return rotated;
     }
 
     /// <summary>

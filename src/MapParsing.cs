@@ -44,25 +44,25 @@ public class MapParsing : MonoBehaviour
 
         string[] lines = csvAsset.text.Split('\n');
 
-        Link test = new Link();
+        Link link = new Link();
         string[] temp = lines[index].Split(' ');
         if (int.Parse(temp[0]) == index)
         {
 
-            test.answer_limit = int.Parse(temp[2]);
-            test.carve_limit = int.Parse(temp[3]);
-            test.discover_limit = int.Parse(temp[4]);
-            test.perfect_clear_limit = int.Parse(temp[5]);
-            test.rotation = int.Parse(temp[6]);
+            link.answer_limit = int.Parse(temp[2]);
+            link.carve_limit = int.Parse(temp[3]);
+            link.discover_limit = int.Parse(temp[4]);
+            link.perfect_clear_limit = int.Parse(temp[5]);
+            link.rotation = int.Parse(temp[6]);
 
             string[] temp_sp = temp[7].Split(',');
-            int[] sp = rotate_value(temp_sp, test.rotation);
-            test.player_row = sp[0];
-            test.player_col = sp[1];
+            int[] sp = rotate_value(temp_sp, link.rotation);
+            link.player_row = sp[0];
+            link.player_col = sp[1];
 
             string[] temp_wd = temp[8].Split(',');
-            test.move_row = int.Parse(temp_wd[0]);
-            test.move_col = int.Parse(temp_wd[1]);
+            link.move_row = int.Parse(temp_wd[0]);
+            link.move_col = int.Parse(temp_wd[1]);
 
             string[] tempCoord = temp[9].Split(',');
             string[] tempAnswerCoord = temp[10].Split(',');
@@ -71,8 +71,8 @@ public class MapParsing : MonoBehaviour
             {
                 for (int j = 0; j < 9; j++)
                 {
-                    test.coordinate_real[i, j] = int.Parse(tempCoord[index2]);
-                    test.answer_real[i, j] = int.Parse(tempAnswerCoord[index2]);
+                    link.coordinate_real[i, j] = int.Parse(tempCoord[index2]);
+                    link.answer_real[i, j] = int.Parse(tempAnswerCoord[index2]);
                     index2++;
                 }
             }
@@ -82,21 +82,21 @@ public class MapParsing : MonoBehaviour
             index2 = 0;
             string[] tempCoord2 = temp[11].Split(',');
             string[] tempAnswerCoord2 = temp[12].Split(',');
-            test.numberOfTile = CalculateNumberOfTile(test.coordinate_real);
+            link.numberOfTile = CalculateNumberOfTile(link.coordinate_real);
 
             // mini map 구현
             for (int i = 0; i < 4; i++)
             {
                 for (int j = 0; j < 4; j++)
                 {
-                    test.mini_map[i, j] = int.Parse(tempCoord2[index2]);
-                    test.mini_answer[i, j] = int.Parse(tempAnswerCoord2[index2]);
+                    link.mini_map[i, j] = int.Parse(tempCoord2[index2]);
+                    link.mini_answer[i, j] = int.Parse(tempAnswerCoord2[index2]);
                     index2++;
                 }
             }
         }
 
-        return test;
+        return link;
     }
 
     private int[] rotate_value(string[] value, int rotation) // 시작 지점 rotate를 위한 함수
