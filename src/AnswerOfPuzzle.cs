@@ -125,12 +125,12 @@ public class AnswerOfPuzzle : MonoBehaviour
                     if (carveIndex == 2)
                     {
                         GameObject dottedCarve = CreateUIElementFromSprite(carvePrefab, "Carve", new Vector2(0f, carveYOffset), tileUIGO.transform as RectTransform, carveScale);
-                        Image diqr = dottedCarve.GetComponent<Image>();
-                        if (diqr != null)
+                        Image carveImage = dottedCarve.GetComponent<Image>();
+                        if (carveImage != null)
                         {
-                            Color c = diqr.color;
+                            Color c = carveImage.color;
                             c.a = 0.7f; // 투명도 조절
-                            diqr.color = c;
+                            carveImage.color = c;
                         }
                     }
                 }

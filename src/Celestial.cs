@@ -6,7 +6,7 @@ public partial class Celestial : MonoBehaviour
     /// Side length of every cached grid; tile indices run 0..8.
     /// </summary>
     private const int MAX_MAP_SIZE = 9;
-        private SettingManager settingManager;
+    private SettingManager settingManager;
 
     // ==========================
     // 좌표 오프셋 상수
@@ -44,14 +44,14 @@ public partial class Celestial : MonoBehaviour
     public Vector3 playerOrigin  = new Vector3(PLAYER_CEL_X_OFFSET, PLAYER_CEL_Y_OFFSET, 0f);
     public Vector3 partnerOrigin = new Vector3(PARTNER_CEL_X_OFFSET, PARTNER_CEL_Y_OFFSET, 0f);
     public Vector3 celTileSize = new Vector3(CEL_TILE_SIZE, CEL_TILE_SIZE, 0f);
-    public Vector3 markTileSize = new Vector3(0.5f, 0.5f, 0f);
+    public Vector3 markTileSize = new Vector3(MARK_SIZE, MARK_SIZE, 0f);
     public Vector3 tileScalePlayer = Vector3.one;
     
     [HideInInspector] public Vector3 celMove1 = Vector3.zero; // Player1 이동량
     [HideInInspector] public Vector3 celMove2 = Vector3.zero; // Player2 이동량
 
     // ==========================
-    // 기존 캐시 코드 유지
+    // 오버레이 캐시
     // ==========================
     public int[,] celCoordinate      = new int[MAX_MAP_SIZE, MAX_MAP_SIZE];
     /// <summary>
@@ -159,7 +159,7 @@ public partial class Celestial : MonoBehaviour
             return;
         }
 
-        int rotaleCount;
+        int rotateCount;
 
         if (Player.Instance != null && Player.Instance.isSolo)
         {
@@ -181,13 +181,11 @@ public partial class Celestial : MonoBehaviour
         celToCoordinate     = (int[,])ToPartner.instance.toShowCoordinate.Clone();
         celPlayerCoordinate = (int[,])ToPartner.instance.playerShowCoordinate.Clone();
 
-        // Both sides of this assignment resolve to the same field for the active pilot.
-        CurrentCelMove = (Player.Instance.pilot == 1? celMove1 : celMove2);
-        rotaleCount  = (Player.Instance.pilot == 1 ? rotateCount1 : rotateCount2);
+        rotateCount  = (Player.Instance.pilot == 1 ? rotateCount1 : rotateCount2);
 
         // Reapplies the stored rotation so a reopened overlay matches the last orientation.
-        celCoordinate = Map.instance.RotateMap(celCoordinate, rotaleCount);
-        celDiscovered = Map.instance.RotateMap(celDiscovered, rotaleCount);
+        celCoordinate = Map.instance.RotateMap(celCoordinate, rotateCount);
+        celDiscovered = Map.instance.RotateMap(celDiscovered, rotateCount);
     }
 
     
@@ -202,11 +200,11 @@ public partial class Celestial : MonoBehaviour
     // ==========================
     public void PlacePlayerTiles()
     {
-        int rotaleCount = (Player.Instance.pilot == 1) ? rotateCount1 : rotateCount2;
+        int rotateCount = (Player.Instance.pilot == 1) ? rotateCount1 : rotateCount2;
 
         // Rotates from the unrotated cache each call, so rotation count is the only orientation
         // state.
-        int[,] rotatedPositionMap = Map.instance.RotateMap(celPlayerCoordinate, rotaleCount);
+        int[,] rotatedPositionMap = Map.instance.RotateMap(celPlayerCoordinate, rotateCount);
 
         int height = rotatedPositionMap.GetLength(0);
         int width  = rotatedPositionMap.GetLength(1);
@@ -245,7 +243,7 @@ public partial class Celestial : MonoBehaviour
         var coord = Player.Instance.CurrentTileCoordinates;
         // The rotated marker is (row, column); the bound check assumes a square grid because x is
         // tested against height.
-        Vector2Int newPos  = Map.instance.RotatePosition(coord, rotaleCount, height);
+        Vector2Int newPos  = Map.instance.RotatePosition(coord, rotateCount, height);
         if (newPos.x >= 0 && newPos.y >= 0 && newPos.x < height && newPos.y < width)
         {
             // Raised 0.5 units so the marker sits above the tile centre; sortingOrder 5 draws it
@@ -268,13 +266,13 @@ public partial class Celestial : MonoBehaviour
         int width  = celToCoordinate.GetLength(1);
 
         int otherPilot = ((Player.Instance != null && Player.Instance.pilot == 1) ? 2 : 1);
-        int rotaleCount = (otherPilot == 1 ? rotateCount1 : rotateCount2);
-        int[,] rotatedPositionMap = Map.instance.RotateMap(celToCoordinate, rotaleCount);
+        int rotateCount = (otherPilot == 1 ? rotateCount1 : rotateCount2);
+        int[,] rotatedPositionMap = Map.instance.RotateMap(celToCoordinate, rotateCount);
 
         Vector3 move = (otherPilot == 1 ? celMove1 : celMove2);
         Vector3 basePos = partnerOrigin + move;
 
-        // ✅ 매 프레임마다 기존 타일 제거
+        // 매 프레임마다 기존 타일 제거
         foreach (Transform child in transform) {
             if (child.CompareTag("Player2Tile"))
                 Destroy(child.gameObject);
