@@ -178,13 +178,12 @@ public class MainFrameCam : MonoBehaviour
             cam.targetTexture.Release();
 
         // 새로 생성
-        RenderTexture rtex = new RenderTexture(width, height, 16);
-        rtex.name = "RT_MainFrameCamera";
-        cam.targetTexture = rtex;
-        renderTexture = rtex;
+        renderTexture = new RenderTexture(width, height, 16);
+        renderTexture.name = "RT_MainFrameCamera";
+        cam.targetTexture = renderTexture;
 
         // RawImage에 할당
-        targetRawImage.texture = rtex;
+        targetRawImage.texture = renderTexture;
     }
 
     void OnDestroy()

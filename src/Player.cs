@@ -15,12 +15,6 @@ public class Player : MonoBehaviour
     public bool isSolo = true;
     public float tileSize = 1.5f;
     public float yOffset = 0.9f; 
-    /// <summary>
-    /// These constants are not read anywhere in this class. Positioning uses the inspector fields
-    /// tileSize and yOffset.
-    /// </summary>
-    private const float TILE_SIZE = 1.5f;
-    private const float PLAYER_Y_OFFSET = 0.9f;
 
     private SettingManager settingManager;
 
@@ -267,34 +261,23 @@ public class Player : MonoBehaviour
     #region SetTileData
     public void SetTileData(int row, int col)
     {
-        int x;
-        int y;
-
         if (isSolo)
         {
             if (pilot == 1)
             {
-                y = row;
-                x = col;
-                playerRow = y;
-                playerColumn = x;
+                playerRow = row;
+                playerColumn = col;
             }
             else
             {
-                // For pilot 2 the row and column are swapped twice, so ToPartner receives (row,
-                // col) unchanged.
-                y = col;
-                x = row;
-                ToPartner.instance.toPlayerRow = x;
-                ToPartner.instance.toPlayerColumn = y;
+                ToPartner.instance.toPlayerRow = row;
+                ToPartner.instance.toPlayerColumn = col;
             }
         }
         else
         {
-            y = row;
-            x = col;
-            playerRow = y;
-            playerColumn = x;
+            playerRow = row;
+            playerColumn = col;
         }
 
         MoveToTile();
@@ -558,8 +541,8 @@ public class Player : MonoBehaviour
 
         int[,] tempBoard = new int[size, size];
         
-        int row = isSolo ? playerRow : playerRow;
-        int col = isSolo ? playerColumn : playerColumn;
+        int row = playerRow;
+        int col = playerColumn;
 
         // Out-of-range coordinates leave the board empty. UpdateGlowState then treats the position
         // as not found.

@@ -63,7 +63,7 @@ public class ToPartner : MonoBehaviour
 
     void Start()
     {
-        settingManager = FindAnyObjectByType(typeof(SettingManager)) as SettingManager;
+        settingManager = FindAnyObjectByType<SettingManager>();
         UpdateToCoordinateFromOtherPilot();
         UpdatePlayerShowCoordinateFromCurrentPilot();
         if (Map.instance != null && Player.Instance != null)
@@ -196,7 +196,6 @@ public class ToPartner : MonoBehaviour
         ref Map.PilotData partner = ref Map.instance.GetPilot(partnerPilot);
 
         int[,] coordinate = partner.coordinate;
-        int rotation = partner.unrotation;
 
         int rows = coordinate.GetLength(0);
         // Built square from the row count, so a non-square coordinate grid would size this
@@ -213,7 +212,7 @@ public class ToPartner : MonoBehaviour
             Debug.LogWarning($"toPlayerRow/Column 값이 범위를 벗어났습니다: ({toPlayerRow}, {toPlayerColumn})");
         }
 
-        realPositionPartner = Map.instance.RotateMap(partnerPosition, rotation);
+        realPositionPartner = Map.instance.RotateMap(partnerPosition, partner.unrotation);
     }
 
     IEnumerator WaitForMapAndPlayer()
