@@ -13,7 +13,7 @@ public class ButtonDisable : MonoBehaviour
     void Start()
     {
         optionButton.onClick.AddListener(Disable);
-        backButton.onClick.AddListener(Able);
+        backButton.onClick.AddListener(Enable);
     }
 
     void Disable()
@@ -21,7 +21,7 @@ public class ButtonDisable : MonoBehaviour
         optionButton.interactable = false; // 버튼 클릭 방지
     }
 
-    void Able()
+    void Enable()
     {
         optionButton.interactable = true;
     }

@@ -67,7 +67,7 @@ public class MapUIFader : MonoBehaviour
     }
 
 
-    public IEnumerator FIrstPanelToSecondPanel()
+    public IEnumerator FirstPanelToSecondPanel()
     {
         // Waits for the fade-out to finish before the next page appears, so two pages never
         // overlap.
@@ -170,7 +170,7 @@ public class MapUIFader : MonoBehaviour
 
     public void FirstPanelMoveRight()
     {
-        StartCoroutine(FIrstPanelToSecondPanel());
+        StartCoroutine(FirstPanelToSecondPanel());
     }
     public void SecondPanelMoveLeft()
     {

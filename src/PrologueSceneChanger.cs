@@ -12,7 +12,7 @@ public class PrologueSceneChanger : MonoBehaviour
     public Button secondTutorialButton;
     void Start()
     {
-        firstTutorialButton.onClick.AddListener(ChangeFisetTutorial);
+        firstTutorialButton.onClick.AddListener(ChangeFirstTutorial);
         prologueButton.onClick.AddListener(ChangePrologue);
         secondTutorialButton.onClick.AddListener(ChangeSecondTutorial);
     }
@@ -30,7 +30,7 @@ public class PrologueSceneChanger : MonoBehaviour
         DataManager.Instance.SetPrologue();
         SceneManager.LoadScene("Dialogue");
     }
-    void ChangeFisetTutorial()
+    void ChangeFirstTutorial()
     {
         DataManager.Instance.SetFirstTutoClear();
         SceneManager.LoadScene("TutorialComponents");

@@ -73,7 +73,7 @@ public class ResolutionOptionsUI_Instant : MonoBehaviour
 
         if (syncWithDataManager && DataManager.Instance != null)
         {
-            // ✅ 리소스 타입(0/1/2) 읽기 → 인덱스 결정
+            // 해상도 타입(0/1/2) 읽기 → 인덱스 결정
             int type = DataManager.Instance.GetTypeOfResolution();
             // Only the type is stored, so the index is the entry closest to that type's target
             // size, not an exact saved index.
@@ -97,7 +97,7 @@ public class ResolutionOptionsUI_Instant : MonoBehaviour
         // 실제 카메라에 적용
         mainCameraCtrl.ApplyResolution(idx);
 
-        // (선택) 리소스 타입과 드롭다운 상태를 정합성있게 맞추고 싶다면:
+        // (선택) 해상도 타입과 드롭다운 상태를 정합성있게 맞추고 싶다면:
         if (syncWithDataManager && DataManager.Instance != null)
         {
             // Type 0 (native) is never inferred back, so a saved 0 is rewritten to 1 or 2 here.
