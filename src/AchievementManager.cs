@@ -6,10 +6,10 @@ using System.Collections.Generic;
 /// </summary>
 public class AchievementManager : MonoBehaviour
 {
-     /// <summary>
-     /// Swap this to DummyAchievementBackend to log unlocks instead of sending them.
-     /// </summary>
-     private IAchievementBackend backend = new SteamAchievementBackend(); // 백엔드 바꾸기
+    /// <summary>
+    /// Swap this to DummyAchievementBackend to log unlocks instead of sending them.
+    /// </summary>
+    private IAchievementBackend backend = new SteamAchievementBackend(); // 백엔드 바꾸기
 
     [Header("Viewpoint Spam (연타 판정)")]
     public float spamWindowSeconds = 1.5f;
@@ -95,7 +95,7 @@ public class AchievementManager : MonoBehaviour
         }
     }
 
-    // SettingManager.ChangeViewpoint()에서 호출
+    // Player.TogglePilot()에서 호출
     public void OnViewpointToggled()
     {
         // Counts every toggle for the stage-clear check, separate from the spam window below.
