@@ -52,8 +52,8 @@ public partial class Map : MonoBehaviour
     [Header("애니메이션용 타일 프리팹")]
     public GameObject animatedTilePrefab;
     [Header("타일 관련 변수")]
-    public float tileSize = 1.5f;
-    public float carvedYOffset = 0.66f;
+    public float tileSize = TILE_SIZE;
+    public float carvedYOffset = CARVED_Y_OFFSET;
 
     // UI 관련
     [Header("UI 오버랩 방지용")]

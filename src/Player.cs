@@ -13,8 +13,10 @@ public class Player : MonoBehaviour
 
     [Header("Settings")]
     public bool isSolo = true;
-    public float tileSize = 1.5f;
-    public float yOffset = 0.9f; 
+    public float tileSize = TILE_SIZE;
+    public float yOffset = PLAYER_Y_OFFSET;
+    private const float TILE_SIZE = 1.5f;
+    private const float PLAYER_Y_OFFSET = 0.9f;
 
     private SettingManager settingManager;
 

@@ -32,7 +32,7 @@ public class ToPartner : MonoBehaviour
     public Vector3 tileScale = new Vector3(2f, 2f, 1f);
 
     [Header("Minimap Offset Settings")]
-    public Vector3 offset = new Vector3(-30f, 20f, 0f);
+    public Vector3 offset = new Vector3(MINIMAP_X_OFFSET, MINIMAP_Y_OFFSET, 0f);
     private const float MINIMAP_X_OFFSET = -30f;
     private const float MINIMAP_Y_OFFSET = 20f;
 
