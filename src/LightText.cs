@@ -103,22 +103,22 @@ public class LightText : MonoBehaviour
             moonLightText.text = $"이노테라의 별의 밝기 : {(int)newMoonRatio}%";
             // Mean of both stars, e.g. 75 and 50 give 62.5; it stays unrounded for the checks
             // below.
-            float avarage = (newSunRatio + newMoonRatio) / 2;
+            float average = (newSunRatio + newMoonRatio) / 2;
 
             // Exact float comparison, so only both use ratios at exactly 0 or exactly 1 reach
             // these achievements.
-            if (avarage == 100)
+            if (average == 100)
             {
                 SteamAchievementHelper.UnlockAchievement("ACH_API_TEACHER_SMILE");
             }
-            else if (avarage == 0)
+            else if (average == 0)
             {
                 SteamAchievementHelper.UnlockAchievement("ACH_API_TEACHER_SIGH");
             }
             // Only a higher average replaces the stored value, keeping the best run per stage.
-            if (DataManager.Instance.GetThirdStageLight(num) < avarage)
+            if (DataManager.Instance.GetThirdStageLight(num) < average)
             {
-                DataManager.Instance.SetThirdStageLight(num, avarage);
+                DataManager.Instance.SetThirdStageLight(num, average);
             }
         }
         // Called after the clear and the light record so the check sees this run's results.

@@ -65,10 +65,10 @@ public class MainFrameRawImage : MonoBehaviour, IPointerClickHandler {
         // from a negative Z position.
         float camDistZ = -mapCamera.transform.position.z;
         Vector3 screenPos = new Vector3(px, py, camDistZ);
-        Vector3 worldPos3 = mapCamera.ScreenToWorldPoint(screenPos);
+        Vector3 worldPos = mapCamera.ScreenToWorldPoint(screenPos);
 
         // 타일 클릭 처리
-        Collider2D col = Physics2D.OverlapPoint(worldPos3, tileLayerMask);
+        Collider2D col = Physics2D.OverlapPoint(worldPos, tileLayerMask);
         if (col != null) {
             var ch = col.GetComponent<TileClickHandler>();
             if (ch != null) {

@@ -45,34 +45,34 @@ public class MapParsing : MonoBehaviour
         string[] lines = csvAsset.text.Split('\n');
 
         Link link = new Link();
-        string[] temp = lines[index].Split(' ');
-        if (int.Parse(temp[0]) == index)
+        string[] fields = lines[index].Split(' ');
+        if (int.Parse(fields[0]) == index)
         {
 
-            link.answer_limit = int.Parse(temp[2]);
-            link.carve_limit = int.Parse(temp[3]);
-            link.discover_limit = int.Parse(temp[4]);
-            link.perfect_clear_limit = int.Parse(temp[5]);
-            link.rotation = int.Parse(temp[6]);
+            link.answer_limit = int.Parse(fields[2]);
+            link.carve_limit = int.Parse(fields[3]);
+            link.discover_limit = int.Parse(fields[4]);
+            link.perfect_clear_limit = int.Parse(fields[5]);
+            link.rotation = int.Parse(fields[6]);
 
-            string[] temp_sp = temp[7].Split(',');
-            int[] sp = rotate_value(temp_sp, link.rotation);
-            link.player_row = sp[0];
-            link.player_col = sp[1];
+            string[] startPoint = fields[7].Split(',');
+            int[] rotatedStart = rotate_value(startPoint, link.rotation);
+            link.player_row = rotatedStart[0];
+            link.player_col = rotatedStart[1];
 
-            string[] temp_wd = temp[8].Split(',');
-            link.move_row = int.Parse(temp_wd[0]);
-            link.move_col = int.Parse(temp_wd[1]);
+            string[] movePoint = fields[8].Split(',');
+            link.move_row = int.Parse(movePoint[0]);
+            link.move_col = int.Parse(movePoint[1]);
 
-            string[] tempCoord = temp[9].Split(',');
-            string[] tempAnswerCoord = temp[10].Split(',');
+            string[] coordinateValues = fields[9].Split(',');
+            string[] answerValues = fields[10].Split(',');
             int index2 = 0;
             for (int i = 0; i < 9; i++)
             {
                 for (int j = 0; j < 9; j++)
                 {
-                    link.coordinate_real[i, j] = int.Parse(tempCoord[index2]);
-                    link.answer_real[i, j] = int.Parse(tempAnswerCoord[index2]);
+                    link.coordinate_real[i, j] = int.Parse(coordinateValues[index2]);
+                    link.answer_real[i, j] = int.Parse(answerValues[index2]);
                     index2++;
                 }
             }
@@ -80,8 +80,8 @@ public class MapParsing : MonoBehaviour
 
             // 미니맵 좌표, 미니맵 정답 좌표
             index2 = 0;
-            string[] tempCoord2 = temp[11].Split(',');
-            string[] tempAnswerCoord2 = temp[12].Split(',');
+            string[] miniMapValues = fields[11].Split(',');
+            string[] miniAnswerValues = fields[12].Split(',');
             link.numberOfTile = CalculateNumberOfTile(link.coordinate_real);
 
             // mini map 구현
@@ -89,8 +89,8 @@ public class MapParsing : MonoBehaviour
             {
                 for (int j = 0; j < 4; j++)
                 {
-                    link.mini_map[i, j] = int.Parse(tempCoord2[index2]);
-                    link.mini_answer[i, j] = int.Parse(tempAnswerCoord2[index2]);
+                    link.mini_map[i, j] = int.Parse(miniMapValues[index2]);
+                    link.mini_answer[i, j] = int.Parse(miniAnswerValues[index2]);
                     index2++;
                 }
             }
@@ -101,29 +101,29 @@ public class MapParsing : MonoBehaviour
 
     private int[] rotate_value(string[] value, int rotation) // 시작 지점 rotate를 위한 함수
     {
-        int[] result = new int[2];
-        result[0] = int.Parse(value[0]);
-        result[1] = int.Parse(value[1]);
+        int[] position = new int[2];
+        position[0] = int.Parse(value[0]);
+        position[1] = int.Parse(value[1]);
 
-        int[] result2 = new int[2];
+        int[] rotated = new int[2];
         switch (rotation)
         {
             case 0:
-                return result;
+                return position;
             case 1:
-                result2[0] = result[1];
-                result2[1] = 8 - result[0];
+                rotated[0] = position[1];
+                rotated[1] = 8 - position[0];
                 break;
             case 2:
-                result2[0] = 8 - result[0];
-                result2[1] = 8 - result[1];
+                rotated[0] = 8 - position[0];
+                rotated[1] = 8 - position[1];
                 break;
             case 3:
-                result2[0] = 8 - result[1];
-                result2[1] = result[0];
+                rotated[0] = 8 - position[1];
+                rotated[1] = position[0];
                 break;
         }
-        return result2;
+        return rotated;
     }
 
     // CalculateNumberOfTile: coordinate_real 배열에서 0이 아닌 타일의 개수를 계산
