@@ -181,7 +181,7 @@ public partial class Celestial : MonoBehaviour
         celToCoordinate     = (int[,])ToPartner.instance.toShowCoordinate.Clone();
         celPlayerCoordinate = (int[,])ToPartner.instance.playerShowCoordinate.Clone();
 
-        rotateCount  = (Player.Instance.pilot == 1 ? rotateCount1 : rotateCount2);
+        rotateCount = (Player.Instance.pilot == 1 ? rotateCount1 : rotateCount2);
 
         // Reapplies the stored rotation so a reopened overlay matches the last orientation.
         celCoordinate = Map.instance.RotateMap(celCoordinate, rotateCount);
