@@ -136,10 +136,10 @@ public class CSVParsing
             for (int col = 0; col < cols; col++)
             {
                 TileType type = (TileType)rotatedCoordinate[row, col];
-                // Answer values 1 and 2 both count as correct. Any other value is treated as
-                // incorrect.
+                // Answer values 1 and 2 both count as correct, and 2 is also a mark the stage gives.
+                // Any other value is treated as incorrect.
                 bool isCorrect = rotatedAnswer[row, col] == 1 || rotatedAnswer[row, col] == 2;
-                mapTiles[row, col] = new TileData(type, isCorrect);
+                mapTiles[row, col] = new TileData(type, isCorrect, rotatedAnswer[row, col] == 2);
             }
         }
 

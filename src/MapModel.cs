@@ -7,8 +7,8 @@ public class MapModel
     public TileState[,] TileStates { get; private set; }
 
     /// <summary>
-    /// Must run before any other method, since they all read TileStates; every tile starts Hidden
-    /// with no carve mark.
+    /// Must run before any other method, since they all read TileStates; every tile starts Hidden,
+    /// and only the stage's given marks start carved, as AnswerGiven.
     /// </summary>
     public void Initialize(MapData mapData)
     {
@@ -20,7 +20,8 @@ public class MapModel
         {
             for (int j = 0; j < colNum; j++)
             {
-                TileStates[i, j] = new TileState(DiscoverState.Hidden, CarvedState.None);
+                CarvedState carved = mapData.Tiles[i, j]?.IsGiven == true ? CarvedState.AnswerGiven : CarvedState.None;
+                TileStates[i, j] = new TileState(DiscoverState.Hidden, carved);
             }
         }
     }

@@ -89,22 +89,25 @@ public class PuzzleTests : GameTest
         Assert.Equal(2, Pilot(1).carved[4, 4]);
         Assert.True(Played("Warning1") > warnings);
 
-        Tile(3, 4);
-        Do("key E");
-        Do("key F");
-        Assert.Equal(0, Pilot(1).carved[3, 4]);
-        Assert.Equal(2, Pilot(1).carved[4, 4]);
-        Assert.Equal(1, Pilot(1).carveUse);
-
-        // Stage 1 allows two marks besides the given one; a third is refused with a warning.
-        Do("key E");
+        // Stage 1 allows two marks besides the given one, and E on the given one spends neither:
+        // both are held by Map and drawn beside the given mark; a third is refused with a warning.
+        Tile(3, 4); Do("key E");
         Tile(3, 3); Do("key E");
+        Engine.RunFrames(1);
+        Assert.Equal((1, 1), (Pilot(1).carved[3, 4], Pilot(1).carved[3, 3]));
+        Assert.Equal(3, Find<MapView>().transform.Cast<Transform>().Count(t => t.name == "SunMark(Clone)"));
         warnings = Played("Warning1");
         Tile(3, 2); Do("key E");
         Assert.Equal(0, Pilot(1).carved[3, 2]);
         Assert.Equal(CarvedState.None, GameManager.Instance.GetMapModel(1).TileStates[3, 2].Carved);
         Assert.Equal(3, Pilot(1).carveUse);
         Assert.True(Played("Warning1") > warnings);
+
+        Do("key F");
+        Assert.Equal(0, Pilot(1).carved[3, 4]);
+        Assert.Equal(2, Pilot(1).carved[4, 4]);
+        Assert.Equal(CarvedState.AnswerGiven, GameManager.Instance.GetMapModel(1).TileStates[4, 4].Carved);
+        Assert.Equal(1, Pilot(1).carveUse);
     }
 
     [Fact]
