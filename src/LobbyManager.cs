@@ -509,6 +509,12 @@ public class LobbyManager : MonoBehaviour
                         if (isMemberChanged)
                         {
                             Debug.Log($"🔄 로비 멤버 수 변경: {lobbyInfo.current_players}/{lobbyInfo.max_players}");
+                            // A member left, so the merged progress no longer holds: the next full poll
+                            // syncs again, and a guest who joins again gets the host's data.
+                            if (lobbyInfo.current_players < lobbyInfo.max_players)
+                            {
+                                DataManager.Instance.isMulti = false;
+                            }
                         }
                         
                         // 전원 입장 완료 시 게임 데이터 동기화

@@ -45,9 +45,10 @@ public class LobbyTests : GameTest, IClassFixture<LobbyServerFixture>
     private static LobbyManager Lobby => Find<LobbyManager>();
 
     [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void TwoPlayersCreateJoinChooseSyncAndTheHostStartsTheGame(bool hostPicksAfterTheGuestJoins)
+    [InlineData(false, false)]
+    [InlineData(true, false)]
+    [InlineData(false, true)]
+    public void TwoPlayersCreateJoinChooseSyncAndTheHostStartsTheGame(bool hostPicksAfterTheGuestJoins, bool guestLeavesAndJoinsAgain)
     {
         Start("LobbyScene", d => d.maxStage = 9);
         Do("click CreateLobbyButton");
@@ -71,6 +72,20 @@ public class LobbyTests : GameTest, IClassFixture<LobbyServerFixture>
         Assert.True(Until(() => DataManager.Instance.isMulti));
         Assert.Equal(4, DataManager.Instance.GetMaxStage());
         Assert.True(DataManager.Instance.GetIsStageClear(3));
+
+        if (guestLeavesAndJoinsAgain)
+        {
+            // 동기화 뒤 나갔다가 다시 들어온 게스트도 호스트의 데이터를 받고, 그 답이 다시 병합된다
+            Func<int> sent = () => { lock (Engine.Output) return Engine.Output.Count(l => l.Contains("호스트 게임 데이터 전송 완료")); };
+            Call(HttpMethod.Delete, $"/lobby/{id}/leave/{Other}");
+            Assert.True(Until(() => !DataManager.Instance.isMulti));
+            int sentBefore = sent();
+            Call(HttpMethod.Post, $"/lobby/{id}/join/{Other}");
+            Assert.True(Until(() => sent() > sentBefore));
+            Call(HttpMethod.Put, $"/lobby/{id}/players/{Other}/character", "{\"character_type\":1}");
+            Call(HttpMethod.Post, $"/lobby/{id}/game-data/{Other}", JsonUtility.ToJson(otherProgress));
+            Assert.True(Until(() => DataManager.Instance.isMulti));
+        }
 
         Assert.True(Until(() => Lobby.GuestCharacter == 1 && Find<Transform>("LobbyStartButton").gameObject.activeSelf));
         Assert.Equal(0, Lobby.HostCharacter);
